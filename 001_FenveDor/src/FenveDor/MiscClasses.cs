@@ -1,0 +1,5 @@
+using FenveDor;
+
+namespace FenveDor
+{
+}

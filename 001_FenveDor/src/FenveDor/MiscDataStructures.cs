@@ -1,0 +1,42 @@
+using FenveDor;
+
+namespace FenveDor
+{
+	public enum ProfilerType
+	{
+		Manual,
+		Lightweight,
+		Hybrid,
+		HighSpeed,
+		RealTime,
+	}
+
+	public enum CollectionDirection
+	{
+		Positive,
+		Negative,
+	}
+	public enum AnalysisDirection
+	{
+		Forward,
+		Reverse
+	}
+
+	public enum EventDefinition
+	{
+		NoEvent,
+		Arrow,
+		IgnoredData,
+		SegmentKey,
+		GPSMarker,
+		TextureStart,
+	}
+
+	public enum LinearUnits
+	{
+		Feet,
+		Miles,
+		Meters,
+		Kilometers,
+	}
+}

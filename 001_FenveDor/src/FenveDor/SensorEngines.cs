@@ -1,0 +1,10 @@
+using FenveDor;
+
+namespace FenveDor
+{
+	public enum SensorEngine
+	{
+		Analog,
+		Digital,
+	}
+}

@@ -1,0 +1,9 @@
+namespace FileFormats.ADF
+{
+    public class Repair
+    {
+        public static void Repackage(string path)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using FenveDor;
+
+namespace Packets
+{
+    public interface IPacket
+    {
+        bool IsValid { get; }
+
+        Sample[] Samples { get; }
+    }
+}
