@@ -5,6 +5,7 @@ namespace FenveDor
 		Short, 
 		Long, 
 		Texas,
+		Northeast,
 	}	
 
 	public enum SuffixType

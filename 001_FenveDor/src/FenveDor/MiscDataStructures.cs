@@ -30,6 +30,12 @@ namespace FenveDor
 		SegmentKey,
 		GPSMarker,
 		TextureStart,
+		NONE = NoEvent,
+		MARKER = Arrow,
+		SPEED = IgnoredData,
+		DeckEdge = Arrow,
+		JointValid1 = IgnoredData,
+		JointNot1 = NoEvent,
 	}
 
 	public enum LinearUnits

@@ -7,7 +7,7 @@ namespace FileFormats
 	public class SaveInfo
 	{
 		public string Prefix = "filename";
-		public SuffixType Suffix = SuffixType.Index;
+		public SuffixType Suffix = SuffixType.Number;
 		public int Incr = 1;
 		public int Count;
 		public string LastPath = "C:\\";

@@ -16,7 +16,7 @@ namespace FileFormats
             br.Read(bytes, 0, bytes.Length);
             br.Close();
 
-            ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
             crc32.Update(bytes);
             return crc32.Value;
         }

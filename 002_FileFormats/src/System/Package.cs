@@ -118,10 +118,10 @@ namespace FileFormats
 					
 					switch (Sample.Identifier)
 					{
-						case DefaultSamples.System.StartRun:
+						case (byte)DefaultSamples.System.Identifiers.StartRun:
 							dataState = State.COLLECTION;
 							break;
-						case DefaultSamples.System.EndOfRun:
+						case (byte)DefaultSamples.System.Identifiers.EndOfRun:
 							dataState = State.POST_RUN;
 							break;
 						case DefaultSamples.Velocity:

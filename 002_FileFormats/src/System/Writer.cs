@@ -8,14 +8,6 @@ using ICSharpCode.SharpZipLib.Tar;
 
 namespace FileFormats
 {
-	public enum State
-	{
-		START = 0,
-		PRE_RUN = 1,
-		COLLECTION = 2,
-		POST_RUN = 3,
-		STOP = 4
-	}
 	/// <summary>
 	/// This object is responsible for writing an raltalin data file.
 	/// </summary>

@@ -327,6 +327,17 @@ namespace FenveDor
 		
 		#endregion Standard Data Types
 
+		public const byte Velocity = (byte)System.Identifiers.Speed;
+		public const byte ODS1 = (byte)Profile_1.Identifiers.Profile;
+		public const byte ODS2 = (byte)Profile_2.Identifiers.Profile;
+		public const byte ODS3 = (byte)Profile_3.Identifiers.Profile;
+		public const byte ODS4 = (byte)Profile_4.Identifiers.Profile;
+		public const byte ODS5 = (byte)Profile_5.Identifiers.Profile;
+		public const byte Gps1 = (byte)GPS.Identifiers.Part_1;
+		public const byte Gps2 = (byte)GPS.Identifiers.Part_2;
+		public const byte Gps3 = (byte)GPS.Identifiers.Part_3;
+		public const byte Gps4 = (byte)GPS.Identifiers.Part_4;
+
 		public static SampleDescript GetByteIdentifier(byte key)
 		{
 			switch (key & 0xF0)
@@ -679,6 +690,9 @@ namespace FenveDor
 		public static class Events
 		{
 			public const byte Channel = 0xE0;
+			public const byte DeckEdge = (byte)Identifiers.Marker;
+			public const byte JointValid1 = (byte)Identifiers.Ignore;
+			public const byte JointNot1 = (byte)Identifiers.StartStop;
 
 			#region Samples
 			public static readonly SampleDescript None = new SampleDescript((byte)Identifiers.None, Standard_Distance_Resolution);

@@ -3,6 +3,7 @@ using System.Text;
 using System.IO;
 using FenveDor;
 using Analysis;
+using FenveDor.Analysis;
 using System.Runtime.InteropServices;
 
 namespace FileFormats
@@ -128,7 +129,7 @@ namespace FileFormats
                 year = 2000;
             ad.CollectedDateTime = new DateTime(year, month, day, hour, min, sec);
             ad.BeginningReference = Convert.ToDouble(ReadValue(ref br, 10));
-            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.NEGATIVE : CollectionDirection.POSITIVE;
+            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
             ad.PrePost = 16.25; // Just default since it is not available
             ad.SampleRate = 0.25;
             ad.AnalogFilter = 0.3;
@@ -165,7 +166,7 @@ namespace FileFormats
                 year = 2000;
             ad.CollectedDateTime = new DateTime(year, month, day, hour, min, sec);
             ad.BeginningReference = Convert.ToDouble(ReadValue(ref br, 10));
-            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.NEGATIVE : CollectionDirection.POSITIVE;
+            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
             ad.PrePost = 16.25; // Just default since it is not available
             ad.SampleRate = 0.25;
             if (ad.Speeds.Average < 20) // assumes in MPH
@@ -267,7 +268,7 @@ namespace FileFormats
                 ad.BeginningReference = 0;
             }
 
-            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.NEGATIVE : CollectionDirection.POSITIVE;
+            ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
             ad.PrePost = 16.25;
             ad.SampleRate = 0.25;
             if (ad.Speeds.Average < 20) // assumes in MPH
@@ -375,7 +376,7 @@ namespace FileFormats
                 ad.BeginningReference = 0;
             }
 
-            ad.CollectionDir = (ms.ReadByte() == 45) ? CollectionDirection.NEGATIVE : CollectionDirection.POSITIVE; // '-' (45) marks the negative direction.
+            ad.CollectionDir = (ms.ReadByte() == 45) ? CollectionDirection.Negative : CollectionDirection.Positive; // '-' (45) marks the negative direction.
         }
         /// <summary>
         /// Generates the packet to save internally in the LDF file.
@@ -416,7 +417,7 @@ namespace FileFormats
             ms.WriteByte((byte)amesdata.CollectedDateTime.Day);
             ms.Write(EncodeString(Convert.ToString(amesdata.CollectedDateTime.Year), 4), 0, 4);
             ms.Write(EncodeString(Convert.ToString((int)amesdata.BeginningReference), 10), 0, 10);
-            ms.WriteByte((amesdata.CollectionDir == CollectionDirection.POSITIVE) ? ((byte)'+') : ((byte)'-'));
+            ms.WriteByte((amesdata.CollectionDir == CollectionDirection.Positive) ? ((byte)'+') : ((byte)'-'));
 
             ms.Position = 0;
             byte[] tempPacket = new byte[ms.Length];
