@@ -16,7 +16,7 @@ namespace FileFormats
                     try
                     {
                         System.IO.FileInfo fi = new FileInfo(filepath);
-                        BinaryWriter bwNew = new BinaryWriter(new FileStream(fi.Directory.FullName + "\\"+iprofile+fi.Name, FileMode.Create));
+                        BinaryWriter bwNew = new BinaryWriter(new FileStream(Path.Combine(fi.Directory.FullName, iprofile + fi.Name), FileMode.Create));
 
                         byte[] hdrbuffer = LDFHeader.BuildHeader(amesdata);
                         bwNew.Write(hdrbuffer, 0, hdrbuffer.Length);

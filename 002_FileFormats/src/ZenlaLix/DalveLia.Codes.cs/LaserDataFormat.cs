@@ -29,9 +29,9 @@ namespace FileFormats
             {
                 FileInfo CurrT = new FileInfo(filepath);
                 if (CurrT.Name.StartsWith("1"))
-                    dualtrack = (new FileInfo(file.DirectoryName + @"\2" + CurrT.Name.TrimStart(new char[] { '1' }))).Exists;
+                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "2" + CurrT.Name.TrimStart(new char[] { '1' })))).Exists;
                 else if (CurrT.Name.StartsWith("2"))
-                    dualtrack = (new FileInfo(file.DirectoryName + @"\1" + CurrT.Name.TrimStart(new char[] { '2' }))).Exists;
+                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "1" + CurrT.Name.TrimStart(new char[] { '2' })))).Exists;
                 else dualtrack = false;
             }
 
@@ -99,6 +99,13 @@ namespace FileFormats
                     scratch.StartingPoint = speeds[i] * data.SampleRate - data.PrePost;
                 }
 
+            // The last flagged run ends with the data
+            if (speeds.Count > 0)
+            {
+                scratch.StopingPoint = speeds[speeds.Count - 1] * data.SampleRate - data.PrePost;
+                data.Events.AddIgnore(scratch);
+            }
+
             try
             {
                 int prepostsamplecount = (int)(data.PrePost / data.Profiles[0].SampleRate);
@@ -131,7 +138,7 @@ namespace FileFormats
                     filename = "2" + filename.Substring(1);
                 else if (file.Name.StartsWith("2"))
                     filename = "1" + filename.Substring(1);
-                reader = new BinaryReader(new FileStream(file.DirectoryName + "\\" + filename, FileMode.Open));
+                reader = new BinaryReader(new FileStream(Path.Combine(file.DirectoryName, filename), FileMode.Open));
 
                 LDFHeader.ParseHeader(ref reader);
                 elevations.Clear();
@@ -175,7 +182,7 @@ namespace FileFormats
             }
             
             string EVNFile = file.Name.TrimStart(new char[] { '1', '2' }).ToLower().Replace(".ldf", ".EVN");
-            FileInfo fEVN = new FileInfo(file.DirectoryName + "\\" + EVNFile);
+            FileInfo fEVN = new FileInfo(Path.Combine(file.DirectoryName, EVNFile));
 
             if (fEVN.Exists)
             {
@@ -219,7 +226,7 @@ namespace FileFormats
             for (int i = 0; i < amesdata.Profiles.Length; i++)
             {
                 FileInfo file = new FileInfo(filepath);
-                BinaryWriter writer = new BinaryWriter(new FileStream(file.Directory.FullName + "\\" + (i + 1) + file.Name, FileMode.Create));
+                BinaryWriter writer = new BinaryWriter(new FileStream(Path.Combine(file.Directory.FullName, (i + 1) + file.Name), FileMode.Create));
 
                 if (samplestep <= 0)
                     samplestep = amesdata.SampleRate;
@@ -234,7 +241,16 @@ namespace FileFormats
                 EventDefinition[] events = amesdata.Events.ToArray(amesdata.Profiles[i].CollectionFeet, samplestep);
 
                 for (int j = 0; j < profiledata.Length; j++)
+                {
                     writer.Write(LaserDataFormat.BuildSample(profiledata[j], events[j]));
+                    if (events[j] == EventDefinition.MARKER) // the marker's type follows its sample
+                        foreach (Marker m in amesdata.Events.MarkerValues)
+                            if ((int)(m.Location / samplestep) == j)
+                            {
+                                writer.Write(m.Type);
+                                break;
+                            }
+                }
 
                 profiledata = amesdata.Profiles[i].InterpolatePostRun(samplestep);
                 foreach (double temp in profiledata) // Write post-run/post-test
