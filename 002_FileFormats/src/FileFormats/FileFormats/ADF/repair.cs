@@ -4,6 +4,7 @@ namespace FileFormats.ADF
     {
         public static void Repackage(string path)
         {
+            RaltalinDataFile.Update(path, RaltalinDataFile.Read(path));
         }
     }
 }
