@@ -61,7 +61,7 @@ namespace Packets.SixteenByte
         // containts a copy of the raw encoded packet data
         byte[] _data = new byte[16];
 
-        GPS _gpsHolder = new GPS();
+        static GPS _gpsHolder = new GPS();
 
         static bool _ignoreOn = false;
 
@@ -449,7 +449,7 @@ namespace Packets.SixteenByte
         {
             get
             {
-                Double lon = (double)((_gps[7] << 8) & 0xff00) + _gps[6] + (double)((_gps[6] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8]) / 1000000.0;
+                Double lon = (double)((_gps[7] << 8) & 0xff00) + _gps[6] + (double)((_gps[5] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8]) / 1000000.0;
                 return (_gps[5] & 0x10) != 0 ? lon : -lon;
             }
         }
