@@ -609,8 +609,7 @@ namespace FileFormats
 
 		public void WriteSetup52(string path)
 		{
-			string tempFile = Environment.GetEnvironmentVariable("TEMP") + "\\setup52.dat";
-			FileStream fout4 = new FileStream(tempFile,FileMode.Create,FileAccess.Write);
+			FileStream fout4 = new FileStream(path,FileMode.Create,FileAccess.Write);
 			StreamWriter ropen4 = new StreamWriter(fout4);
 			ropen4.Write(Convert.ToString(_reduction_length_feet) + ",");
 			ropen4.Write(Convert.ToString(_reduction_length_meters) + ",");
