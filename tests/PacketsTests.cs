@@ -162,7 +162,7 @@ namespace Tests
 		public void SixteenByteEventsAreDebouncedAndIgnoreReportsChanges()
 		{
 			byte[] lasers = { 0x00, 0x80, 0x00, 0x80, 0, 0, 0, 0, 0, 0 };
-			new Packets.SixteenByte.Packet(SixteenByte(0, Packets.SixteenByte.PacketType.Standard_Profile, 0x00, lasers, 0)).Samples.ToArray();
+			Assert.Equal(2, new Packets.SixteenByte.Packet(SixteenByte(0, Packets.SixteenByte.PacketType.Standard_Profile, 0x00, lasers, 0)).Samples.Length);
 			Thread.Sleep(800);
 
 			Assert.Contains(DefaultSamples.Events.DeckEdge, Ids(new Packets.SixteenByte.Packet(SixteenByte(0, Packets.SixteenByte.PacketType.Standard_Profile, 0x04, lasers, 1)).Samples));
