@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Analysis;
 using FenveDor;
 using Xunit;
@@ -274,6 +275,14 @@ namespace Tests
 			Assert.Equal(7.0, events.IgnoreValues[0].StartingPoint);
 			Assert.Equal(8.0, events.IgnoreValues[0].StopingPoint);
 			Assert.Equal(6.0, events.TextureValues[0]);
+
+			Events fromZero = new Events();
+			foreach (double feet in new double[] { 0, 10, 20, 30 })
+				fromZero.AddEvent(feet, 0xE2);
+			Assert.Equal(2, fromZero.IgnoreValues.Length);
+			Assert.Equal(0.0, fromZero.IgnoreValues[0].StartingPoint);
+			Assert.Equal(10.0, fromZero.IgnoreValues[0].StopingPoint);
+			Assert.Equal(20.0, fromZero.IgnoreValues[1].StartingPoint);
 		}
 
 		[Fact]
@@ -296,9 +305,15 @@ namespace Tests
 		{
 			Events events = new Events();
 			events.AddMarker(new Marker(1, 0x0102) { Comment = "AB" });
+			events.AddMarker(new Marker(2, 0x0001) { Comment = "Culvert under the road at 7" });
 			string path = Path.Combine(_dir, "run.EVN");
 			events.WriteEVN(path);
-			Assert.Equal(new byte[] { 0x02, 0x01, (byte)'A', (byte)'B', 0 }, File.ReadAllBytes(path));
+			byte[] evn = File.ReadAllBytes(path);
+			Assert.Equal(50, evn.Length);
+			Assert.Equal(new byte[] { 0x02, 0x01, (byte)'A', (byte)'B', (byte)' ' }, evn.Take(5).ToArray());
+			Assert.Equal(0, evn[24]);
+			Assert.Equal("Culvert under the road", System.Text.Encoding.ASCII.GetString(evn, 27, 22));
+			Assert.Equal(0, evn[49]);
 		}
 	}
 

@@ -284,10 +284,14 @@ namespace Tests
 			data.BeginningReference = 100;
 			data.CollectionDir = CollectionDirection.Negative;
 			data.CollectedDateTime = new DateTime(2026, 12, 10, 13, 45, 30);
+			data.County = "089";
+			data.Speeds.AddSpeed(0, 55);
+			data.Events.MarkerValues[0].Comment = "Bridge deck";
+			data.Events.AddMarker(new Marker(7.5, 1) { Comment = "Culvert under the road at 7" });
 			LaserDataFormat.Write(data, Path.Combine(Dir, "run.ldf"));
 			Assert.True(File.Exists(Path.Combine(Dir, "1run.ldf")));
 			Assert.True(File.Exists(Path.Combine(Dir, "2run.ldf")));
-			File.WriteAllText(Path.Combine(Dir, "run.EVN"), "Bridge deck!".PadRight(25));
+			data.Events.WriteEVN(Path.Combine(Dir, "run.EVN"));
 
 			RaltalinData single = LaserDataFormat.Read(Path.Combine(Dir, "1run.ldf"), false);
 			Assert.Single(single.Profiles);
@@ -296,6 +300,8 @@ namespace Tests
 			Assert.Equal("600107", run.SerialNumber);
 			Assert.Equal("Test run", run.Comments);
 			Assert.Equal("IH35", run.Pavement);
+			Assert.Equal("089", run.County);
+			Assert.Equal(88 / 1.609344, run.Speeds.Average, 6);
 			Assert.Equal(100, run.BeginningReference);
 			Assert.Equal(CollectionDirection.Negative, run.CollectionDir);
 			Assert.Equal(new DateTime(2026, 12, 10, 13, 45, 30), run.CollectedDateTime);
@@ -313,10 +319,11 @@ namespace Tests
 				for (int i = 0; i < 41; i++)
 					Assert.InRange(Shape(i, k) - collection[i], 0, 1 / 204.8);
 			}
-			Assert.Single(run.Events.MarkerValues);
+			Assert.Equal(2, run.Events.MarkerValues.Length);
 			Assert.Equal(2.5, run.Events.MarkerValues[0].Location);
 			Assert.Equal((ushort)4, run.Events.MarkerValues[0].Type);
 			Assert.Equal("Bridge deck", run.Events.MarkerValues[0].Comment);
+			Assert.Equal("Culvert under the road", run.Events.MarkerValues[1].Comment);
 			Assert.Single(run.Events.IgnoreValues);
 			Assert.Equal(5.0, run.Events.IgnoreValues[0].StartingPoint);
 			Assert.Equal(5.75, run.Events.IgnoreValues[0].StopingPoint);
@@ -366,6 +373,15 @@ namespace Tests
 			Assert.Equal(0x20, ldf[start + 3 * (12 + 10) + 2] & 0xE0);
 			Assert.Equal(0xA0, ldf[start + 3 * (12 + 20) + 2] & 0xE0);
 			Assert.Equal(0x00, ldf[start + 3 * (12 + 24) + 2] & 0xE0);
+
+			data.AnalysisDir = AnalysisDirection.Reverse;
+			ExtendedDataFormat.Write(data, Path.Combine(Dir, "back.xdf"), 0.25);
+			foreach (string name in new[] { "1back.xdf", "2back.xdf" })
+			{
+				byte[] back = File.ReadAllBytes(Path.Combine(Dir, name));
+				Assert.Equal(0x20, back[start + 3 * (12 + 30) + 2] & 0xE0);
+				Assert.Equal(0x00, back[start + 3 * (12 + 10) + 2] & 0xE0);
+			}
 		}
 
 		[Fact]
@@ -388,6 +404,11 @@ namespace Tests
 			double[] row = rows[4].Trim().Split(' ').Select(double.Parse).ToArray();
 			Assert.Equal(Shape(4, 0), row[0], 9);
 			Assert.Equal(Shape(4, 1), row[1], 9);
+
+			EngResearchDivision.WriteFile(data, path, 0.5);
+			lines = File.ReadAllLines(path);
+			Assert.Equal("2, 21, -1, 1, 5, 0.500000, -1,", lines[1]);
+			Assert.Equal(21, lines.SkipWhile(l => l != "END").Skip(1).Count());
 		}
 
 		[Fact]
@@ -583,17 +604,25 @@ namespace Tests
 		public void SetupSlavesMasksSetAndReadTheSensorFlags()
 		{
 			SetupSlaves slaves = new SetupSlaves();
-			slaves.Standard = 0x34;
+			slaves.Standard = 0x36;
 			Assert.False(slaves.ODS_1);
-			Assert.True(slaves.SwitchPod && slaves.ODS_3 && slaves.ODS_4);
+			Assert.True(slaves.ODS_2 && slaves.SwitchPod && slaves.ODS_3 && slaves.ODS_4);
 			Assert.False(slaves.TextureTrack_1 || slaves.TextureTrack_2 || slaves.GPS_Receiver);
-			Assert.Equal(0x34, slaves.Standard);
+			Assert.Equal(0x36, slaves.Standard);
+
+			slaves.Standard = 0x01;
+			Assert.True(slaves.ODS_1);
+			Assert.False(slaves.TextureTrack_1 || slaves.TextureTrack_2);
 
 			slaves.Enabled = 0x0180 | 0x0040 | 0x0001;
 			Assert.True(slaves.ODS_1 && slaves.GPS_Receiver && slaves.ODS_5);
-			Assert.True(slaves.TextureTrack_1 && slaves.TextureTrack_2);
-			Assert.False(slaves.ODS_2);
-			Assert.Equal(0x0180 | 0x0040 | 0x0001 | 0x0280 | 0x0480, slaves.Enabled);
+			Assert.False(slaves.TextureTrack_1 || slaves.TextureTrack_2 || slaves.ODS_2);
+			Assert.Equal(0x0180 | 0x0040 | 0x0001, slaves.Enabled);
+
+			slaves.Enabled = 0x0180;
+			Assert.Equal(0x0180, slaves.Enabled);
+			slaves.Enabled = 0x0280;
+			Assert.Equal(0x0280, slaves.Enabled);
 		}
 
 		[Fact]

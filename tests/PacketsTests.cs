@@ -147,8 +147,9 @@ namespace Tests
 				Assert.False(new Packets.SixteenByte.Packet(corrupt).IsValid);
 			}
 
-			Packets.SixteenByte.Packet status = new Packets.SixteenByte.Packet(SixteenByte(3, Packets.SixteenByte.PacketType.System_Status, 0,
-				new byte[] { 0x00, 0x80, 170, 0x02, 0x01, 0x10, 3, 0, 0, 0 }, 1));
+			byte[] statusBytes = SixteenByte(3, Packets.SixteenByte.PacketType.System_Status, 0,
+				new byte[] { 0x00, 0x80, 170, 0x02, 0x01, 0x10, 3, 0, 0, 0 }, 1);
+			Packets.SixteenByte.Packet status = new Packets.SixteenByte.Packet(statusBytes);
 			Assert.True(status.IsValid);
 			Assert.Equal(3, status.Number);
 			Sample[] errors = status.Samples;
@@ -156,6 +157,11 @@ namespace Tests
 			Assert.Equal(32768 / 655.35, errors[0].Value, 3);
 			Assert.Equal(10.0, errors[1].Value, 3);
 			Assert.Equal(3.0, errors[5].Value, 3);
+
+			Packets.SixteenByte.SystemStatus flags = new Packets.SixteenByte.SystemStatus(ref statusBytes, 2, 10);
+			Assert.True(flags.Laser.LaserAlarm_Sensor2 && flags.DMI.NoiseDectected);
+			Assert.False(flags.Laser.LaserAlarm_Sensor1);
+			Assert.True(flags.Accelerometer.AccelerometerAlarm_Sensor1 && flags.Temperature.TemperatureAlarm_Sensor5);
 		}
 
 		[Fact]

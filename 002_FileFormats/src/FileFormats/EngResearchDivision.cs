@@ -50,9 +50,13 @@ namespace FileFormats
 			StreamWriter sw = new StreamWriter(path);
 			string erdformat = "ERDFILEV2.00";
 
+			int records = 0;
+			for (double i = 0; i <= lprofile.CollectionFeet; i += samplespace)
+				records++;
+
 			sw.WriteLine(erdformat);
 			sw.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5:0.000000}, {6},", amesdata.Profiles.Length,
-				lprofile.CollectionData.Length, -1, 1, 5, (float)samplespace, -1));
+				records, -1, 1, 5, (float)samplespace, -1));
 			string filename = amesdata.FilePath;
 			try
 			{

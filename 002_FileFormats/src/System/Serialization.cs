@@ -9,6 +9,10 @@ namespace FileFormats
         public static void Write(RaltalinData amesdata, string filepath, double feetpersample)
         {
             int iprofile = 1;
+            Events events = amesdata.Events;
+            if (amesdata.AnalysisDir == AnalysisDirection.Reverse)
+            	events.Reverse(amesdata.Distance);
+
             for (int i = 0; i < amesdata.Profiles.Length; i++)
             {
                 if (amesdata.Profiles[i] != null)
@@ -34,10 +38,6 @@ namespace FileFormats
 
                         Analysis.CubicSpline cs = new Analysis.CubicSpline(amesdata.Profiles[i].CollectionLocations,
                                                                 amesdata.Profiles[i].CollectionData, false);
-                        
-                        Events events = amesdata.Events;
-                        if (amesdata.AnalysisDir == AnalysisDirection.Reverse)
-                        	events.Reverse(amesdata.Distance);
                         
                         EventDefinition[] eventmarkers = events.ToArray(amesdata.Profiles[i].CollectionFeet, feetpersample);
 

@@ -44,8 +44,8 @@ namespace FileFormats
                 ODS_3 = (value & 0x10) > 0;
                 ODS_4 = (value & 0x20) > 0;
                 GPS_Receiver = (value & 0x40) > 0;
-                TextureTrack_1 = (value & 0x81) > 0;
-                TextureTrack_2 = (value & 0x82) > 0;
+                TextureTrack_1 = (value & 0x81) == 0x81;
+                TextureTrack_2 = (value & 0x82) == 0x82;
             }
         }
 
@@ -75,9 +75,9 @@ namespace FileFormats
                 ODS_3 = (value & 0x0010) > 0;
                 ODS_4 = (value & 0x0020) > 0;
                 GPS_Receiver = (value & 0x0040) > 0;
-                ODS_5 = (value & 0x0180) > 0;
-                TextureTrack_1 = (value & 0x0280) > 0;
-                TextureTrack_2 = (value & 0x0480) > 0;
+                ODS_5 = (value & 0x0180) == 0x0180;
+                TextureTrack_1 = (value & 0x0280) == 0x0280;
+                TextureTrack_2 = (value & 0x0480) == 0x0480;
             }
         }
     }

@@ -189,7 +189,7 @@ namespace FenveDor
 					break;
 
 				case 0xE2:	//Ignore Event
-					if (this._toAdd.StartingPoint > 0)
+					if (this._toAdd.StartingPoint >= 0)
 					{
 						this._toAdd.StopingPoint = location;
 						this._ignores.Add(this._toAdd);
@@ -286,7 +286,7 @@ namespace FenveDor
 			{
 				buff = BitConverter.GetBytes(m.Type);
 				file.BaseStream.Write(buff, 0, buff.Length);
-				buff = Encoding.ASCII.GetBytes(m.Comment);
+				buff = Encoding.ASCII.GetBytes(m.Comment.PadRight(22).Substring(0, 22));
 				file.BaseStream.Write(buff, 0, buff.Length);
 				file.BaseStream.WriteByte(0x00);
 			}

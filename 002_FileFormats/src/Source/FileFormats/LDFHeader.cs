@@ -28,7 +28,7 @@ namespace FileFormats
 
         static private String EncodeString(byte[] b)
         {
-            string returnString = Encoding.ASCII.GetString(EncodeString(Encoding.ASCII.GetString(b), b.Length));
+            string returnString = Encoding.ASCII.GetString(EncodeString(Encoding.GetEncoding(28591).GetString(b), b.Length));
 
             try
             {

@@ -30,6 +30,10 @@ namespace Packets.SixteenByte
         public SystemStatus(ref byte[] Data, int Offset, int Count)
         {
             _data = new ArraySegment<byte>(Data, Offset, Count);
+            Laser = new LaserError(Data[Offset + 3]);
+            Accelerometer = new AccelerometerError(Data[Offset + 4]);
+            Temperature = new TemperatureError(Data[Offset + 5]);
+            DMI = new DmiError(Data[Offset + 6]);
         }
 
         #endregion
