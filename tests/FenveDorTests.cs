@@ -127,6 +127,7 @@ namespace Tests
 			data.HorizontalCalFactor = 79.92;
 			data.CollectedDateTime = new DateTime(2026, 5, 4, 3, 2, 1);
 			data.TexasRefString = "0123K-04.500";
+			Assert.Empty(data.Profile_3.CollectionData);
 			string path = Path.Combine(_dir, "run.hdr");
 			data.Serialize(path);
 
@@ -149,6 +150,9 @@ namespace Tests
 
 			RaltalinData fromMemory = RaltalinData.Deserialize(new MemoryStream(File.ReadAllBytes(path)));
 			Assert.Equal("Right", fromMemory.Profile_2.Label);
+
+			data.Type = (ProfilerType)9;
+			Assert.ThrowsAny<Exception>(() => data.Serialize(Path.Combine(_dir, "bad.hdr")));
 		}
 
 		[Fact]
@@ -298,6 +302,7 @@ namespace Tests
 			Assert.Equal(4.0, back.TextureValues[0]);
 			Assert.Equal(2, Events.Deserialize(new MemoryStream(File.ReadAllBytes(path))).MarkerValues.Length);
 			Assert.Empty(Events.Deserialize(Path.Combine(_dir, "missing.evt")).MarkerValues);
+			Assert.ThrowsAny<Exception>(() => Sample().Serialize(Path.Combine(_dir, "missing", "run.evt")));
 		}
 
 		[Fact]
@@ -345,6 +350,11 @@ namespace Tests
 			Assert.Same(DefaultSamples.Events.Ignore, DefaultSamples.GetByteIdentifier(DefaultSamples.Events.JointValid1));
 			Assert.Same(DefaultSamples.System.EndOfRun, DefaultSamples.GetByteIdentifier(0x0F));
 			Assert.Equal(0x00, DefaultSamples.GetByteIdentifier(0x77).Identifier);
+			Assert.Same(DefaultSamples.Events.ReStation, DefaultSamples.GetByteIdentifier(0xE4));
+
+			Sample texture = new Sample(new Sample(DefaultSamples.Profile_2.Texture, 0.5).FiveByteFormat);
+			Assert.Equal(0x29, texture.Identifier);
+			Assert.Equal(0.5, texture.Value);
 		}
 	}
 }

@@ -170,6 +170,7 @@ namespace Tests
 			Writer writer = new Writer(data);
 			writer.State = State.PRE_RUN;
 			writer.State = State.COLLECTION;
+			writer.AddSample(new Sample(DefaultSamples.Profile_3.Profile, 1));
 			Send(writer, 5, 0);
 			writer.State = State.POST_RUN;
 			writer.State = State.STOP;
@@ -177,6 +178,15 @@ namespace Tests
 			RaltalinData run = RaltalinDataFile.Read(data.FilePath);
 			Assert.Single(run.Profiles);
 			Assert.Equal(5, run.Profile_1.CollectionData.Length);
+
+			RaltalinData bad = new RaltalinData();
+			bad.FilePath = Path.Combine(Dir, "bad.adf");
+			bad.Type = (ProfilerType)9;
+			Writer failing = new Writer(bad);
+			failing.State = State.COLLECTION;
+			failing.State = State.STOP;
+			Assert.False(File.Exists(bad.FilePath));
+			Assert.True(File.Exists(bad.FilePath + ".dat"));
 
 			string note = Path.Combine(Dir, "note.txt");
 			File.WriteAllText(note, "hello");
@@ -189,9 +199,15 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ReadOfAMissingFileThrows()
+		public void ReadOfAMissingOrLockedFileThrowsAndAReadOnlyOneReads()
 		{
 			Assert.Throws<Exception>(() => RaltalinDataFile.Read(Path.Combine(Dir, "missing.adf")));
+
+			string adf = Collect(Path.Combine(Dir, "run.adf"), 0).FilePath;
+			using (File.Open(adf, FileMode.Open, FileAccess.Read, FileShare.Read))
+				Assert.Equal(29, RaltalinDataFile.Read(adf).Profile_1.CollectionData.Length);
+			using (File.Open(adf, FileMode.Open, FileAccess.Read, FileShare.None))
+				Assert.ThrowsAny<Exception>(() => RaltalinDataFile.Read(adf));
 		}
 
 		[Fact]
@@ -228,6 +244,17 @@ namespace Tests
 				Assert.Equal("Lee", repaired.Operator);
 				Assert.Equal(2, repaired.Events.MarkerValues.Length);
 				Assert.Equal(updated.Profile_1.CollectionData, repaired.Profile_1.CollectionData);
+
+				string nested = Path.Combine(moved, "nested.adf");
+				File.WriteAllText(Path.Combine(Dir, "note.txt"), "hello");
+				using (TarArchive tar = TarArchive.CreateOutputTarArchive(File.Create(nested), Encoding.ASCII))
+				{
+					TarEntry entry = TarEntry.CreateEntryFromFile(Path.Combine(Dir, "note.txt"));
+					entry.Name = "sub/note.txt";
+					tar.WriteEntry(entry, false);
+				}
+				Assert.ThrowsAny<Exception>(() => RaltalinDataFile.Update(nested, repaired));
+				Assert.Equal(new[] { "sub/note.txt" }, Entries(nested));
 			}
 			finally
 			{
@@ -285,6 +312,7 @@ namespace Tests
 			data.CollectionDir = CollectionDirection.Negative;
 			data.CollectedDateTime = new DateTime(2026, 12, 10, 13, 45, 30);
 			data.County = "089";
+			data.HorizontalCalFactor = 79.5;
 			data.Speeds.AddSpeed(0, 55);
 			data.Events.MarkerValues[0].Comment = "Bridge deck";
 			data.Events.AddMarker(new Marker(7.5, 1) { Comment = "Culvert under the road at 7" });
@@ -296,8 +324,12 @@ namespace Tests
 			RaltalinData single = LaserDataFormat.Read(Path.Combine(Dir, "1run.ldf"), false);
 			Assert.Single(single.Profiles);
 
-			RaltalinData run = new LaserDataFormat().ReadLDF(Path.Combine(Dir, "1run.ldf"), true);
+			RaltalinData run;
+			using (File.Open(Path.Combine(Dir, "1run.ldf"), FileMode.Open, FileAccess.Read, FileShare.Read))
+			using (File.Open(Path.Combine(Dir, "2run.ldf"), FileMode.Open, FileAccess.Read, FileShare.Read))
+				run = new LaserDataFormat().ReadLDF(Path.Combine(Dir, "1run.ldf"), true);
 			Assert.Equal("600107", run.SerialNumber);
+			Assert.Equal(79.5, run.HorizontalCalFactor);
 			Assert.Equal("Test run", run.Comments);
 			Assert.Equal("IH35", run.Pavement);
 			Assert.Equal("089", run.County);
@@ -327,20 +359,30 @@ namespace Tests
 			Assert.Single(run.Events.IgnoreValues);
 			Assert.Equal(5.0, run.Events.IgnoreValues[0].StartingPoint);
 			Assert.Equal(5.75, run.Events.IgnoreValues[0].StopingPoint);
+
+			using (FileStream two = new FileStream(Path.Combine(Dir, "2run.ldf"), FileMode.Append))
+				two.Write(new byte[] { 0x00, 0x20 }, 0, 2);
+			Assert.Equal(12, LaserDataFormat.Read(Path.Combine(Dir, "1run.ldf"), true).Profiles[1].PreRunData.Length);
 		}
 
-		[Fact]
-		public void LdfHeaderV47IsReadWithItsSpeedInKph()
+		/// An old header: its fields, then the time and date bytes, the year, the beginning reference and the direction.
+		static MemoryStream OldHeader(string[] fields, int[] lengths)
 		{
 			MemoryStream file = new MemoryStream();
-			string[] fields = { "V4.7", "A1", "Raltalin", "Pat", "C9", "01012026", "12", "J1", "045", "1", "2", "IH35", "L1", "R7", "1", "Old run", "80", "", "79.5" };
-			int[] lengths = { 4, 21, 25, 25, 20, 8, 25, 7, 3, 2, 2, 21, 10, 21, 21, 116, 3, 21, 21 };
 			for (int i = 0; i < fields.Length; i++)
 				file.Write(Field(fields[i], lengths[i]), 0, lengths[i]);
 			file.Write(new byte[] { 13, 45, 30, 12, 10 }, 0, 5);
 			file.Write(Field("2026", 4), 0, 4);
 			file.Write(Field("250", 10), 0, 10);
 			file.WriteByte((byte)'N');
+			return file;
+		}
+
+		[Fact]
+		public void OldLdfHeadersAreReadWithTheirSpeedInKphAndTheirOwnFields()
+		{
+			MemoryStream file = OldHeader(new[] { "V4.7", "A1", "Raltalin", "Pat", "C9", "01012026", "12", "J1", "045", "1", "2", "IH35", "L1", "R7", "1", "Old run", "80", "", "79.5" },
+				new[] { 4, 21, 25, 25, 20, 8, 25, 7, 3, 2, 2, 21, 10, 21, 21, 116, 3, 21, 21 });
 			for (int i = 0; i < 134; i++)
 				file.Write(new byte[] { 0x00, 0x10 }, 0, 2);
 			File.WriteAllBytes(Path.Combine(Dir, "old.ldf"), file.ToArray());
@@ -355,6 +397,13 @@ namespace Tests
 			Assert.Equal(CollectionDirection.Negative, run.CollectionDir);
 			Assert.Equal(16.25, run.PrePost);
 			Assert.Equal(4, run.Profile_1.CollectionData.Length);
+
+			file = OldHeader(new[] { "V4.8", "A1", "Raltalin", "Pat", "C9", "01012026", "12", "J1", "045", "1", "2", "IH35", "L1", "R7", "1", "Old run", "80", "4", "0.3", "12", "", "79.5" },
+				new[] { 4, 21, 25, 25, 20, 8, 25, 7, 3, 2, 2, 21, 10, 21, 21, 116, 3, 3, 4, 7, 21, 21 });
+			File.WriteAllBytes(Path.Combine(Dir, "old48.ldf"), file.ToArray());
+			RaltalinData run48 = LaserDataFormat.Read(Path.Combine(Dir, "old48.ldf"), false);
+			Assert.Equal(12, run48.PrePost);
+			Assert.Equal(79.5, run48.HorizontalCalFactor);
 		}
 
 		[Fact]
@@ -426,6 +475,8 @@ namespace Tests
 			Assert.Equal(29, metadata);
 			Assert.Equal(2 * 41 * 4, transverse - longitudinal);
 			Assert.Equal(21, BitConverter.ToInt32(ppf, 28));
+			Assert.Equal(0x0109, BitConverter.ToInt32(ppf, 32));
+			Assert.Equal(8, BitConverter.ToInt32(ppf, 36));
 			Assert.Equal(ppf.Length - 3, transverse - 1);
 			Assert.Equal((float)(Shape(5, 0) * 1000), BitConverter.ToSingle(ppf, longitudinal - 1 + 4 * 5), 2);
 			Assert.Equal((float)(Shape(0, 1) * 1000), BitConverter.ToSingle(ppf, longitudinal - 1 + 4 * 41), 2);
@@ -507,6 +558,14 @@ namespace Tests
 			Assert.Contains("3", values);
 			Assert.Equal("600200", values[values.Length - 4]);
 			Assert.Equal(@"C:\Jobs", values[values.Length - 1]);
+
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{ back.WriteSetup52(setup52); }
+			finally
+			{ System.Globalization.CultureInfo.CurrentCulture = culture; }
+			Assert.Equal(values, File.ReadAllText(setup52).Split(','));
 		}
 
 		[Fact]
@@ -646,17 +705,16 @@ namespace Tests
 			FileFormats.Crypto.DecryptFile(secret, back);
 			Assert.Equal(File.ReadAllText(plain), File.ReadAllText(back));
 			byte[] memory = FenveDor.Crypto.DecryptToMemory(secret).ToArray();
-			Assert.Equal(File.ReadAllBytes(plain), memory.Take(File.ReadAllBytes(plain).Length));
+			Assert.Equal(File.ReadAllBytes(plain), memory);
 
-			// DecryptFile leaves its input open, so the other way round uses other files
 			string secret2 = Path.Combine(Dir, "secret2.bin");
 			string back2 = Path.Combine(Dir, "back2.txt");
 			FileFormats.Crypto.EncryptFile(plain, secret2);
 			FenveDor.Crypto.DecryptFile(secret2, back2);
 			Assert.Equal(File.ReadAllText(plain), File.ReadAllText(back2));
-			Assert.Equal(File.ReadAllBytes(plain), FileFormats.Crypto.DecryptToMemory(secret2).ToArray().Take(File.ReadAllBytes(plain).Length));
+			Assert.Equal(File.ReadAllBytes(plain), FileFormats.Crypto.DecryptToMemory(secret2).ToArray());
 			using (FileStream stream = File.OpenRead(secret2))
-				Assert.Equal(File.ReadAllBytes(plain), FenveDor.Crypto.DecryptToMemory(stream).ToArray().Take(File.ReadAllBytes(plain).Length));
+				Assert.Equal(File.ReadAllBytes(plain), FenveDor.Crypto.DecryptToMemory(stream).ToArray());
 		}
 	}
 }

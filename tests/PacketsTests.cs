@@ -12,6 +12,9 @@ namespace Tests
 		// A GPS fix as the profiler packs it: 30.123456 N, 97.654321 W, 2026-12-10 13:45:30
 		static readonly byte[] Fix = { 0x01, 30, 0, 0x40, 0xE2, 0x09, 97, 0, 0xF1, 0xFB, 0, 26, 86, 0x5E, 0xDB, 0 };
 
+		// The same fix 15 seconds later: 13:45:45
+		static readonly byte[] LateSecond = Fix.Take(13).Concat(new byte[] { 0x6D, 0xDB, 0 }).ToArray();
+
 		static int Nibbles(byte a, byte b, byte status)
 		{ return ((a & 0x0F) + (a >> 4) + (b & 0x0F) + (b >> 4) + status) & 0x0F; }
 
@@ -162,6 +165,10 @@ namespace Tests
 			Assert.True(flags.Laser.LaserAlarm_Sensor2 && flags.DMI.NoiseDectected);
 			Assert.False(flags.Laser.LaserAlarm_Sensor1);
 			Assert.True(flags.Accelerometer.AccelerometerAlarm_Sensor1 && flags.Temperature.TemperatureAlarm_Sensor5);
+
+			byte[] several = SixteenByte(3, Packets.SixteenByte.PacketType.System_Status, 0,
+				new byte[] { 0, 0, 0, 0x03, 0x03, 0x03, 0, 0, 0, 0 }, 2);
+			Assert.Equal(new byte[] { 0x01, 0x02, 0x1D, 0x2D, 0x1E, 0x2E, 0x1F, 0x2F }, Ids(new Packets.SixteenByte.Packet(several).Samples));
 		}
 
 		[Fact]
@@ -194,6 +201,9 @@ namespace Tests
 			Packets.SixteenByte.GPS holder = new Packets.SixteenByte.GPS();
 			holder.Data = Fix;
 			Assert.Equal(-97.654321, holder.Longitude, 6);
+			holder.Data = LateSecond;
+			Assert.Equal(new DateTime(2026, 12, 10, 13, 45, 45), holder.DateAndTime);
+			Assert.Equal(DateTime.MinValue, new Packets.SixteenByte.GPS().DateAndTime);
 		}
 
 		[Fact]
@@ -212,6 +222,9 @@ namespace Tests
 			Assert.Equal(-97.654321, gps.Longitude, 6);
 			Assert.Equal(new DateTime(2026, 12, 10, 13, 45, 30), gps.DateAndTime);
 			Assert.Equal(Fix, gps.Samples.SelectMany(s => s.Data).ToArray());
+			gps.Data = LateSecond;
+			Assert.Equal(new DateTime(2026, 12, 10, 13, 45, 45), gps.DateAndTime);
+			Assert.Equal(DateTime.MinValue, new Packets.SevenByte.GPS().DateAndTime);
 
 			byte[] south = (byte[])Fix.Clone();
 			south[0] |= 0x10;

@@ -72,11 +72,8 @@ namespace FileFormats
                 System.Xml.Serialization.XmlSerializer xmlSer = new
                     System.Xml.Serialization.XmlSerializer(typeof(Job));
 
-                System.IO.TextReader tr = new System.IO.StreamReader(aPath);
-
-                job = (Job)xmlSer.Deserialize(tr);
-
-                tr.Close();
+                using (System.IO.TextReader tr = new System.IO.StreamReader(aPath))
+                    job = (Job)xmlSer.Deserialize(tr);
             }
             catch (System.Exception)
             {

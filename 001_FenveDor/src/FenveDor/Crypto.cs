@@ -77,7 +77,8 @@ namespace FenveDor
 				desdecrypt,
 				CryptoStreamMode.Read);
 			StreamWriter fsDecrypted = new StreamWriter(sOutputFilename);
-			fsDecrypted.Write(new StreamReader(cryptostreamDecr).ReadToEnd());
+			using (StreamReader reader = new StreamReader(cryptostreamDecr))
+				fsDecrypted.Write(reader.ReadToEnd());
 			fsDecrypted.Flush();
 			fsDecrypted.Close();
 		}
@@ -91,10 +92,10 @@ namespace FenveDor
 			FileStream fileStream = new FileStream(aInputFilename, FileMode.Open, FileAccess.Read);
 			ICryptoTransform desdecrypt = DES.CreateDecryptor();
 			CryptoStream cryptostreamDecr = new CryptoStream(fileStream, desdecrypt, CryptoStreamMode.Read);
-			byte[] bytes = new byte[fileStream.Length];
-			cryptostreamDecr.Read(bytes, 0, bytes.Length);
+			MemoryStream memoryStream = new MemoryStream();
+			cryptostreamDecr.CopyTo(memoryStream);
 			cryptostreamDecr.Close();
-			MemoryStream memoryStream = new MemoryStream(bytes);
+			memoryStream.Position = 0;
 			return memoryStream;
 		}
 
@@ -106,10 +107,10 @@ namespace FenveDor
 
 			ICryptoTransform desdecrypt = DES.CreateDecryptor();
 			CryptoStream cryptostreamDecr = new CryptoStream(stream, desdecrypt, CryptoStreamMode.Read);
-			byte[] bytes = new byte[stream.Length];
-			cryptostreamDecr.Read(bytes, 0, bytes.Length);
+			MemoryStream memoryStream = new MemoryStream();
+			cryptostreamDecr.CopyTo(memoryStream);
 			cryptostreamDecr.Close();
-			MemoryStream memoryStream = new MemoryStream(bytes);
+			memoryStream.Position = 0;
 			return memoryStream;
 		}
 	}

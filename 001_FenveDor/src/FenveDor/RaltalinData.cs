@@ -90,7 +90,7 @@ namespace FenveDor
 			{
 				for (int i = 0; i < Profiles.Length; i++)
 				{
-					if (Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_1.Profile.Identifier)
+					if (Profiles[i] != null && Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_1.Profile.Identifier)
 						return Profiles[i];
 				}
 				return new Profile();
@@ -104,7 +104,7 @@ namespace FenveDor
 			{
 				for (int i = 0; i < Profiles.Length; i++)
 				{
-					if (Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_2.Profile.Identifier)
+					if (Profiles[i] != null && Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_2.Profile.Identifier)
 						return Profiles[i];
 				}
 				return new Profile();
@@ -118,7 +118,7 @@ namespace FenveDor
 			{
 				for (int i = 0; i < Profiles.Length; i++)
 				{
-					if (Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_3.Profile.Identifier)
+					if (Profiles[i] != null && Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_3.Profile.Identifier)
 						return Profiles[i];
 				}
 				return new Profile();
@@ -132,7 +132,7 @@ namespace FenveDor
 			{
 				for (int i = 0; i < Profiles.Length; i++)
 				{
-					if (Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_4.Profile.Identifier)
+					if (Profiles[i] != null && Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_4.Profile.Identifier)
 						return Profiles[i];
 				}
 				return new Profile();
@@ -146,7 +146,7 @@ namespace FenveDor
 			{
 				for (int i = 0; i < Profiles.Length; i++)
 				{
-					if (Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_5.Profile.Identifier)
+					if (Profiles[i] != null && Profiles[i].Identifier.Identifier == FenveDor.DefaultSamples.Profile_5.Profile.Identifier)
 						return Profiles[i];
 				}
 				return new Profile();
@@ -552,16 +552,15 @@ namespace FenveDor
 		public void Serialize(string path)
 		{
 			XmlSerializer xs = new XmlSerializer(typeof(RaltalinData));
-			TextWriter tw = new StreamWriter(path, false, System.Text.Encoding.ASCII);
+			TextWriter tw = new StreamWriter(path, false, System.Text.Encoding.UTF8);
 			try
 			{
 				xs.Serialize(tw, this);
 			}
-			catch (Exception)
+			finally
 			{
+				tw.Close();
 			}
-
-			tw.Close();
 		}
 
 		public static RaltalinData Deserialize(string path)

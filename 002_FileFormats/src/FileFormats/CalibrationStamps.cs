@@ -47,9 +47,8 @@ namespace FileFormats
 			try
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(CalibrationStamps));
-				TextReader reader = new StreamReader(path);
-				cs = (CalibrationStamps)serializer.Deserialize(reader);
-				reader.Close();
+				using (TextReader reader = new StreamReader(path))
+					cs = (CalibrationStamps)serializer.Deserialize(reader);
 			}
 			catch (Exception exp)
 			{
@@ -66,9 +65,8 @@ namespace FileFormats
 			try
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(CalibrationStamps));
-				TextWriter writer = new StreamWriter(path, false, Encoding.Unicode);			
-				serializer.Serialize(writer, this);
-				writer.Close();
+				using (TextWriter writer = new StreamWriter(path, false, Encoding.Unicode))
+					serializer.Serialize(writer, this);
 				return true;
 			}
 			catch (Exception)

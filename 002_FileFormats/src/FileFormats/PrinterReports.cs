@@ -41,9 +41,8 @@ namespace FileFormats
 			try
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(PrinterReports));
-				TextReader reader = new StreamReader(path);
-				pr = (PrinterReports)serializer.Deserialize(reader);
-				reader.Close();
+				using (TextReader reader = new StreamReader(path))
+					pr = (PrinterReports)serializer.Deserialize(reader);
 			}
 			catch (Exception)
 			{

@@ -34,18 +34,20 @@ namespace FileFormats
 						if (!IsInsideCurrentDirectory(currEntry.Name))
 							continue;
 						FilesInTar.Add(currEntry.Name);
-						FileStream destFile = new FileStream(currEntry.Name, FileMode.Create);	 
-						tarin.CopyEntryContents(destFile);
-						destFile.Close();
+						using (FileStream destFile = new FileStream(currEntry.Name, FileMode.Create))
+							tarin.CopyEntryContents(destFile);
 					} 
 					catch (Exception) 
 					{
+						if (currEntry != null)
+							throw;
 					};
 				} while (currEntry != null);
 				source.Close();
 			} 
 			catch (Exception) 
 			{				
+				throw;
 			}	
 		
 			// Save Header and Events files
@@ -64,12 +66,12 @@ namespace FileFormats
 						ICSharpCode.SharpZipLib.Tar.TarEntry entry = ICSharpCode.SharpZipLib.Tar.TarEntry.CreateEntryFromFile(file);
 						tarArchive.WriteEntry(entry, false);
 					} 
-					catch (Exception) {}
+					catch (Exception) { throw; }
 				}
 				tarArchive.Close();
 			}
 			catch (Exception)
-			{}
+			{ throw; }
 
 			// Clean
 			foreach (string file in FilesInTar)
@@ -127,7 +129,8 @@ namespace FileFormats
 			{
 				while (br.BaseStream.Position < br.BaseStream.Length)
 				{
-					br.Read(psuedopacket, 0, 5);
+					if (br.Read(psuedopacket, 0, 5) < 5)
+						break;
 					Sample sample = new Sample(psuedopacket);
 
 					switch (sample.Identifier)
@@ -173,13 +176,13 @@ namespace FileFormats
 							switch (state) 
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[2].AddPreRun(sample.Value);
+									amesdata.Profile_3.AddPreRun(sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[2].AddCollection(sample.Value);
+									amesdata.Profile_3.AddCollection(sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[2].AddPostRun(sample.Value);
+									amesdata.Profile_3.AddPostRun(sample.Value);
 									break;
 							}
 							break;
@@ -187,13 +190,13 @@ namespace FileFormats
 							switch (state) 
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[3].AddPreRun(sample.Value);
+									amesdata.Profile_4.AddPreRun(sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[3].AddCollection(sample.Value);
+									amesdata.Profile_4.AddCollection(sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[3].AddPostRun(sample.Value);
+									amesdata.Profile_4.AddPostRun(sample.Value);
 									break;
 							}
 							break;
@@ -201,13 +204,13 @@ namespace FileFormats
 							switch (state) 
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[4].AddPreRun(sample.Value);
+									amesdata.Profile_5.AddPreRun(sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[4].AddCollection(sample.Value);
+									amesdata.Profile_5.AddCollection(sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[4].AddPostRun(sample.Value);
+									amesdata.Profile_5.AddPostRun(sample.Value);
 									break;
 							}
 							break;
@@ -232,6 +235,7 @@ namespace FileFormats
 			{
 				
 			}
+			br.Close();
 		}							
 	}
 }

@@ -149,9 +149,8 @@ namespace FileFormats
 		{
 			LastUpdate = DateTime.Now;
 			XmlSerializer serializer = new XmlSerializer(typeof(ViewerConfig));
-			TextWriter writer = new StreamWriter(aPath, false, Encoding.ASCII);
-			serializer.Serialize(writer, this);
-			writer.Close();
+			using (TextWriter writer = new StreamWriter(aPath, false, Encoding.ASCII))
+				serializer.Serialize(writer, this);
 		}
 		public static ViewerConfig Deserialize()
 		{
@@ -163,9 +162,8 @@ namespace FileFormats
 			try
 			{				
 				XmlSerializer serializer = new XmlSerializer(typeof(ViewerConfig));
-				TextReader reader = new StreamReader(aPath);
-				settings = (ViewerConfig)serializer.Deserialize(reader);
-				reader.Close();
+				using (TextReader reader = new StreamReader(aPath))
+					settings = (ViewerConfig)serializer.Deserialize(reader);
 			}
 			catch (Exception)
 			{

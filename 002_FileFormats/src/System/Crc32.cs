@@ -11,7 +11,7 @@ namespace FileFormats
 
         public static long GetChecksum(string path)
         {
-            System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.FileStream(path, System.IO.FileMode.Open));
+            System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
             byte[] bytes = new byte[br.BaseStream.Length];
             br.Read(bytes, 0, bytes.Length);
             br.Close();

@@ -47,7 +47,7 @@ namespace FileFormats
 
             try
             {
-                FileStream fs = new FileStream(path, FileMode.Open);
+                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 
                 TarInputStream tarIn = new TarInputStream(fs);
                 TarEntry tarEntry = new TarEntry(new TarHeader());
@@ -93,7 +93,7 @@ namespace FileFormats
             }
             catch (Exception)
             {
-				
+				throw;
             }
 
         	return raltalinData;
@@ -112,7 +112,8 @@ namespace FileFormats
 			{
 				while (ms.Position < ms.Length)
 				{
-					ms.Read(bytes, 0, 5);
+					if (ms.Read(bytes, 0, 5) < 5)
+						break;
 					
 					Sample Sample = new Sample(bytes);
 					
@@ -159,13 +160,13 @@ namespace FileFormats
 							switch (dataState)
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[2].AddPreRun(Sample.Value);
+									amesdata.Profile_3.AddPreRun(Sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[2].AddCollection(Sample.Value);
+									amesdata.Profile_3.AddCollection(Sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[2].AddPostRun(Sample.Value);
+									amesdata.Profile_3.AddPostRun(Sample.Value);
 									break;
 							}
 							break;
@@ -173,13 +174,13 @@ namespace FileFormats
 							switch (dataState)
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[3].AddPreRun(Sample.Value);
+									amesdata.Profile_4.AddPreRun(Sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[3].AddCollection(Sample.Value);
+									amesdata.Profile_4.AddCollection(Sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[3].AddPostRun(Sample.Value);
+									amesdata.Profile_4.AddPostRun(Sample.Value);
 									break;
 							}
 							break;
@@ -187,13 +188,13 @@ namespace FileFormats
 							switch (dataState)
 							{
 								case State.PRE_RUN:
-									amesdata.Profiles[4].AddPreRun(Sample.Value);
+									amesdata.Profile_5.AddPreRun(Sample.Value);
 									break;
 								case State.COLLECTION:
-									amesdata.Profiles[4].AddCollection(Sample.Value);
+									amesdata.Profile_5.AddCollection(Sample.Value);
 									break;
 								case State.POST_RUN:
-									amesdata.Profiles[4].AddPostRun(Sample.Value);
+									amesdata.Profile_5.AddPostRun(Sample.Value);
 									break;
 							}
 							break;

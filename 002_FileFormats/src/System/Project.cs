@@ -14,10 +14,8 @@ namespace FileFormats
     		System.Xml.Serialization.XmlSerializer xmlSer = new
 				System.Xml.Serialization.XmlSerializer(typeof(RaltalinData[]));
 
-        	System.IO.TextWriter tw = new System.IO.StreamWriter(path, false, Encoding.ASCII);
-
-        	xmlSer.Serialize(tw, amesdata);
-        	tw.Close();
+        	using (System.IO.TextWriter tw = new System.IO.StreamWriter(path, false, Encoding.UTF8))
+        		xmlSer.Serialize(tw, amesdata);
         }
         public static RaltalinData[] Deserialize(string path)
 		{
@@ -29,11 +27,8 @@ namespace FileFormats
 				System.Xml.Serialization.XmlSerializer xmlSer = new
 					System.Xml.Serialization.XmlSerializer(typeof(RaltalinData[]));
 
-				System.IO.TextReader tr = new System.IO.StreamReader(path);
-
-				dataArray = (RaltalinData[])xmlSer.Deserialize(tr);
-
-				tr.Close();
+				using (System.IO.TextReader tr = new System.IO.StreamReader(path))
+					dataArray = (RaltalinData[])xmlSer.Deserialize(tr);
 			}
 			catch (Exception) { }
 			

@@ -44,6 +44,7 @@ namespace FileFormats
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
@@ -57,7 +58,8 @@ namespace FileFormats
             ICryptoTransform desdecrypt = desCrypto.CreateDecryptor();
             CryptoStream crypto = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);
             StreamWriter fsDecrypted = new StreamWriter(sOutputFilename);
-            fsDecrypted.Write(new StreamReader(crypto).ReadToEnd());
+            using (StreamReader reader = new StreamReader(crypto))
+                fsDecrypted.Write(reader.ReadToEnd());
             fsDecrypted.Flush();
             fsDecrypted.Close();
         }
@@ -74,12 +76,12 @@ namespace FileFormats
             
             CryptoStream crypto = new CryptoStream(rFStream, desdecrypt, CryptoStreamMode.Read);
             
-            byte[] fsInputBytes = new byte[rFStream.Length];
-            crypto.Read(fsInputBytes, 0, fsInputBytes.Length);
+            MemoryStream ms = new MemoryStream();
+            crypto.CopyTo(ms);
             
             crypto.Close();
 
-            MemoryStream ms = new MemoryStream(fsInputBytes);
+            ms.Position = 0;
 
             return ms;
         }

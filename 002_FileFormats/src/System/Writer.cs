@@ -53,6 +53,7 @@ namespace FileFormats
 			try
 			{
 				_dataWriter.Close();
+				_textureWriter.Close();
 			}
 			catch (Exception ex)
 			{
@@ -107,7 +108,7 @@ namespace FileFormats
             					_raltalinData.Serialize(_headerPath);
 	    						_raltalinData.Events.Serialize(_eventsPath);
 							}
-							catch (Exception) { }
+							catch (Exception) { throw; }
 
 
 							// compress files

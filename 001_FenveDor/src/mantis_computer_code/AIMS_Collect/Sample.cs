@@ -161,7 +161,7 @@ namespace FenveDor
 			foreach(Marker m in this.MarkerValues)
 			{
 				index = (int)(m.Location/samplerate);
-				if (index > 0 && index < retVal.Length)
+				if (index >= 0 && index < retVal.Length)
 				{ retVal[index] = EventDefinition.Arrow; }
 			}
 
@@ -233,7 +233,7 @@ namespace FenveDor
 				tw.Close();
 			}
 			catch (Exception)
-			{ }
+			{ throw; }
 		}
 
 		public static Events Deserialize(string path)
@@ -361,6 +361,7 @@ namespace FenveDor
 						case (byte)Profile_1.Identifiers.RawLaser: return Profile_1.RawLaser;
 						case (byte)Profile_1.Identifiers.RawAccel: return Profile_1.RawAccel;
 						case (byte)Profile_1.Identifiers.Speed: return Profile_1.Speed;
+						case (byte)Profile_1.Identifiers.Texture: return Profile_1.Texture;
 						case (byte)Profile_1.Identifiers.Laser_A: return Profile_1.Laser_A;
 						case (byte)Profile_1.Identifiers.Laser_B: return Profile_1.Laser_B;
 						case (byte)Profile_1.Identifiers.Laser_C: return Profile_1.Laser_C;
@@ -378,6 +379,7 @@ namespace FenveDor
 						case (byte)Profile_2.Identifiers.RawLaser: return Profile_2.RawLaser;
 						case (byte)Profile_2.Identifiers.RawAccel: return Profile_2.RawAccel;
 						case (byte)Profile_2.Identifiers.Speed: return Profile_2.Speed;
+						case (byte)Profile_2.Identifiers.Texture: return Profile_2.Texture;
 						case (byte)Profile_2.Identifiers.Laser_A: return Profile_2.Laser_A;
 						case (byte)Profile_2.Identifiers.Laser_B: return Profile_2.Laser_B;
 						case (byte)Profile_2.Identifiers.Laser_C: return Profile_2.Laser_C;
@@ -394,6 +396,7 @@ namespace FenveDor
 						case (byte)Profile_3.Identifiers.RawLaser: return Profile_3.RawLaser;
 						case (byte)Profile_3.Identifiers.RawAccel: return Profile_3.RawAccel;
 						case (byte)Profile_3.Identifiers.Speed: return Profile_3.Speed;
+						case (byte)Profile_3.Identifiers.Texture: return Profile_3.Texture;
 						case (byte)Profile_3.Identifiers.Laser_A: return Profile_3.Laser_A;
 						case (byte)Profile_3.Identifiers.Laser_B: return Profile_3.Laser_B;
 						case (byte)Profile_3.Identifiers.Laser_C: return Profile_3.Laser_C;
@@ -410,6 +413,7 @@ namespace FenveDor
 						case (byte)Profile_4.Identifiers.RawLaser: return Profile_4.RawLaser;
 						case (byte)Profile_4.Identifiers.RawAccel: return Profile_4.RawAccel;
 						case (byte)Profile_4.Identifiers.Speed: return Profile_4.Speed;
+						case (byte)Profile_4.Identifiers.Texture: return Profile_4.Texture;
 						case (byte)Profile_4.Identifiers.Laser_A: return Profile_4.Laser_A;
 						case (byte)Profile_4.Identifiers.Laser_B: return Profile_4.Laser_B;
 						case (byte)Profile_4.Identifiers.Laser_C: return Profile_4.Laser_C;
@@ -426,6 +430,7 @@ namespace FenveDor
 						case (byte)Profile_5.Identifiers.RawLaser: return Profile_5.RawLaser;
 						case (byte)Profile_5.Identifiers.RawAccel: return Profile_5.RawAccel;
 						case (byte)Profile_5.Identifiers.Speed: return Profile_5.Speed;
+						case (byte)Profile_5.Identifiers.Texture: return Profile_5.Texture;
 						case (byte)Profile_5.Identifiers.Laser_A: return Profile_5.Laser_A;
 						case (byte)Profile_5.Identifiers.Laser_B: return Profile_5.Laser_B;
 						case (byte)Profile_5.Identifiers.Laser_C: return Profile_5.Laser_C;
@@ -452,6 +457,7 @@ namespace FenveDor
 						case (byte)Events.Identifiers.Ignore: return Events.Ignore;
 						case (byte)Events.Identifiers.StartStop: return Events.StartStop;
 						case (byte)Events.Identifiers.None: return Events.None;
+						case (byte)Events.Identifiers.ReStation: return Events.ReStation;
 					}
 					break;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -560,9 +561,8 @@ namespace FileFormats
 			{
 				//Open up File & Deserialize
 				XmlSerializer deserial = new XmlSerializer(typeof(Setup));
-				TextReader filestream = new StreamReader(Path);
-				setup = (Setup)deserial.Deserialize(filestream);
-				filestream.Close();
+				using (TextReader filestream = new StreamReader(Path))
+					setup = (Setup)deserial.Deserialize(filestream);
 		
 			} 
 			catch(System.Exception e)
@@ -595,13 +595,13 @@ namespace FileFormats
 			try
 			{
 				XmlSerializer serial = new XmlSerializer(typeof(Setup));
-				TextWriter filestream = new StreamWriter(path,false,Encoding.ASCII);
-				serial.Serialize(filestream,this);
-				filestream.Close();
+				using (TextWriter filestream = new StreamWriter(path,false,Encoding.UTF8))
+					serial.Serialize(filestream,this);
 				return true;
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				Console.Error.WriteLine(e);
 			}
 			return false;
 		}
@@ -617,38 +617,38 @@ namespace FileFormats
 			ropen4.Write(Convert.ToString(_reduction_shortseg_meters) + ",");
 			ropen4.Write((this.Units == SetupUnits.English? "E":"M") + ",");
 			ropen4.Write((_reduction_holdseglength ? "T" : "F") + ",");
-			ropen4.Write(Convert.ToString(_straight_length_feet) + ",");
-			ropen4.Write(Convert.ToString(_straight_length_meters) + ",");
-			ropen4.Write(Convert.ToString(_straight_spec_inches) + ",");
-			ropen4.Write(Convert.ToString(_straight_spec_mm) + ",");
+			ropen4.Write(Convert.ToString(_straight_length_feet, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_straight_length_meters, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_straight_spec_inches, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_straight_spec_mm, CultureInfo.InvariantCulture) + ",");
 
-			ropen4.Write(Convert.ToString(_bump_width_feet) + ",");
-			ropen4.Write(Convert.ToString(_bump_width_meters) + ",");
-			ropen4.Write(Convert.ToString(_bump_height_inches) + ",");
-			ropen4.Write(Convert.ToString(_bump_height_mm) + ",");
+			ropen4.Write(Convert.ToString(_bump_width_feet, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_bump_width_meters, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_bump_height_inches, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_bump_height_mm, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write((_bump_bump_on ? "T" : "F") + ",");
 			ropen4.Write((_bump_dip_on ? "T" : "F") + ",");
 
-			ropen4.Write(Convert.ToString(_calpro_bband_width_inches) + ",");
-			ropen4.Write(Convert.ToString(_calpro_bband_width_mm) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_width_inches, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_width_mm, CultureInfo.InvariantCulture) + ",");
 
-			ropen4.Write(Convert.ToString(_calpro_bband_min_height_inches) + ",");
-			ropen4.Write(Convert.ToString(_calpro_bband_min_height_mm) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_min_height_inches, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_min_height_mm, CultureInfo.InvariantCulture) + ",");
 
-			ropen4.Write(Convert.ToString(_calpro_bband_min_width_feet) + ",");
-			ropen4.Write(Convert.ToString(_calpro_bband_min_width_meters) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_min_width_feet, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_min_width_meters, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write(Convert.ToString(_calpro_bband_position) + ",");
-			ropen4.Write(Convert.ToString(_calpro_bband_rounding_inches) + ",");
-			ropen4.Write(Convert.ToString(_calpro_bband_rounding_mm) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_rounding_inches, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_calpro_bband_rounding_mm, CultureInfo.InvariantCulture) + ",");
 			ropen4.Write(((_calpro_bband_end_scallops) ? "T" : "F") + ",");
 
-			ropen4.Write(Convert.ToString(_filter_high_feet) + ",");
-			ropen4.Write(Convert.ToString(_filter_high_meters) + ",");
+			ropen4.Write(Convert.ToString(_filter_high_feet, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_filter_high_meters, CultureInfo.InvariantCulture) + ",");
 
-			ropen4.Write(Convert.ToString(_filter_low_feet) + ",");
-			ropen4.Write(Convert.ToString(_filter_low_meters) + ",");
+			ropen4.Write(Convert.ToString(_filter_low_feet, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(_filter_low_meters, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write((_filter_debris ? "T" : "F") + ",");
 			ropen4.Write((_filter_moving_ave ? "T" : "F") + ",");
@@ -659,20 +659,20 @@ namespace FileFormats
 			ropen4.Write(_id_certnum.PadRight(20,' ') + ",");
 			ropen4.Write(_id_certdate.PadRight(8,' ') + ",");
 
-			ropen4.Write(Convert.ToString(VertOffset) + ",");
-			ropen4.Write(String.Format("{0:#0.000}",HorizCalFact) + ",");
-			ropen4.Write(Convert.ToString(VertCalOne) + ",");
-			ropen4.Write(Convert.ToString(VertCalTwo) + ",");
+			ropen4.Write(Convert.ToString(VertOffset, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(String.Format(CultureInfo.InvariantCulture, "{0:#0.000}",HorizCalFact) + ",");
+			ropen4.Write(Convert.ToString(VertCalOne, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(VertCalTwo, CultureInfo.InvariantCulture) + ",");
 
-			ropen4.Write(Convert.ToString(Calibrate_Length_E) + ",");
-			ropen4.Write(Convert.ToString(Calibrate_Length_M) + ",");
-			ropen4.Write(Convert.ToString(Calibrate_Height_E) +",");
-			ropen4.Write(Convert.ToString(Calibrate_Height_M) + ",");
+			ropen4.Write(Convert.ToString(Calibrate_Length_E, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Calibrate_Length_M, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Calibrate_Height_E, CultureInfo.InvariantCulture) +",");
+			ropen4.Write(Convert.ToString(Calibrate_Height_M, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write((_output_profile ? "T" : "F") + ",");
 			ropen4.Write((_output_summary ? "T" : "F") + ",");
 			ropen4.Write(Convert.ToString(HorzScale) + ",");
-			ropen4.Write(Convert.ToString(PaperFactor) + ",");
+			ropen4.Write(Convert.ToString(PaperFactor, CultureInfo.InvariantCulture) + ",");
 			ropen4.Write(Convert.ToString(Drive) + ",");
 			ropen4.Write((_output_shortseg ? "T" : "F" ) + ",");
 			ropen4.Write((_output_longform ? "T" : "F") + ",");
@@ -703,19 +703,19 @@ namespace FileFormats
 			ropen4.Write(Convert.ToString((int)Printer_Port) + ",");
 
 			ropen4.Write(Convert.ToString(0) + ",");
-			ropen4.Write(Convert.ToString(Block_One_Inch_E) + ",");
-			ropen4.Write(Convert.ToString(Block_One_Inch_M) + ",");
-			ropen4.Write(Convert.ToString(Block_Half_Inch_E) + ",");
-			ropen4.Write(Convert.ToString(Block_Half_Inch_M) + ",");
-			ropen4.Write(Convert.ToString(Block_Quarter_Inch_E) + ",");
-			ropen4.Write(Convert.ToString(Block_Quarter_Inch_M) + ",");
+			ropen4.Write(Convert.ToString(Block_One_Inch_E, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Block_One_Inch_M, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Block_Half_Inch_E, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Block_Half_Inch_M, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Block_Quarter_Inch_E, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Block_Quarter_Inch_M, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write(Convert.ToString(Mill_fill_ski_type)+ ",");
 			ropen4.Write(Convert.ToString(Mill_fill_ski_length_e) + ",");
 			ropen4.Write(Convert.ToString(Mill_fill_ski_length_m) + ",");
 			ropen4.Write(Convert.ToString(Mill_fill_action) + ",");
-			ropen4.Write(Convert.ToString(Mill_fill_depth_e) + ",");
-			ropen4.Write(Convert.ToString(Mill_fill_depth_m) + ",");
+			ropen4.Write(Convert.ToString(Mill_fill_depth_e, CultureInfo.InvariantCulture) + ",");
+			ropen4.Write(Convert.ToString(Mill_fill_depth_m, CultureInfo.InvariantCulture) + ",");
 
 			ropen4.Write(ComArg_0 + ",");
 			ropen4.Write(ComArg_1 + ",");

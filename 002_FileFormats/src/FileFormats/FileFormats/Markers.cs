@@ -48,6 +48,7 @@ namespace FileFormats
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex);
+                throw;
             }
         }
 
@@ -62,9 +63,8 @@ namespace FileFormats
             try
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(MarkerTypes));
-                TextReader filestream = new StreamReader(aPath);
-                markerlist = (MarkerTypes)deserializer.Deserialize(filestream);
-                filestream.Close();
+                using (TextReader filestream = new StreamReader(aPath))
+                    markerlist = (MarkerTypes)deserializer.Deserialize(filestream);
             }
             catch
             {

@@ -41,7 +41,7 @@ namespace FileFormats.PavementProfile
 		}
 		public MetadataEntry(MetadataTags tag, string mde) {
 			Tag = (Int32)tag;
-			Data_Type = DataTypes.Int32;			
+			Data_Type = DataTypes.String;			
 			Array_Size = -1;
 			Count = (mde != null) ? mde.Length : 0;
 			Name_Length = 0;

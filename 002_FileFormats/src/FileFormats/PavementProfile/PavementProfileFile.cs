@@ -26,12 +26,13 @@ namespace FileFormats
 			ppfHeader.Transverse_Data_Offset = ppfHeader.Longitudinal_Data_Offset + profileData.ProVALFormatted.Length;
 
 			// Write File
-			BinaryWriter bw = new BinaryWriter(new FileStream(path, FileMode.Create));
-			bw.Write(ppfHeader.ProVALFormatted);
-			bw.Write(metadata.ProVALFormatted);
-			bw.Write(profileData.ProVALFormatted);
-			bw.Write(trailer.ProVALFormatted);
-			bw.Close();
+			using (BinaryWriter bw = new BinaryWriter(new FileStream(path, FileMode.Create)))
+			{
+				bw.Write(ppfHeader.ProVALFormatted);
+				bw.Write(metadata.ProVALFormatted);
+				bw.Write(profileData.ProVALFormatted);
+				bw.Write(trailer.ProVALFormatted);
+			}
 		}
 	}
 }

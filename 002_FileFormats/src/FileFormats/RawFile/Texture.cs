@@ -11,7 +11,7 @@ namespace FileFormats
 		public Texture(string path)
 		{
 			List<ushort> tl = new List<ushort>();
-			BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open));
+			BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
 			byte[] header = LDFHeader.BuildHeader(new FenveDor.RaltalinData());
 			br.Read(header, 0, header.Length);
 			try

@@ -269,8 +269,6 @@ namespace FileFormats
             }
 
             ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
-            ad.PrePost = 16.25;
-            ad.SampleRate = 0.25;
             if (ad.Speeds.Average < 20) // assumes in MPH
             {
                 ad.AnitAliasingFilter = 24;
@@ -345,7 +343,6 @@ namespace FileFormats
             try
             {
                 ad.HorizontalCalFactor = Convert.ToDouble(ReadValue(ref ms, 21));
-                ad.HorizontalCalFactor = 80;
             }
             catch
             {
@@ -369,7 +366,7 @@ namespace FileFormats
             try
             {
                 string temp = ReadValue(ref ms, 10);
-                ad.BeginningReference = Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(temp, "[^0-9]", ""));
+                ad.BeginningReference = Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(temp, "[^0-9-]", ""));
             }
             catch
             {
@@ -404,7 +401,7 @@ namespace FileFormats
             ms.Write(EncodeString(amesdata.Route, 21), 0, 21);
             ms.Write(EncodeString(amesdata.Pass, 21), 0, 21);
             ms.Write(EncodeString(amesdata.Comments, 116), 0, 116);
-            ms.Write(EncodeString(Convert.ToString((int)amesdata.Speeds.Average * Conversions.MPH_TO_KPH), 3), 0, 3); //Assumed MPH in RaltalinData.
+            ms.Write(EncodeString(Convert.ToString((int)(amesdata.Speeds.Average * Conversions.MPH_TO_KPH)), 3), 0, 3); //Assumed MPH in RaltalinData.
             ms.Write(EncodeString(Convert.ToString((int)(1 / amesdata.SampleRate)), 3), 0, 3);
             ms.Write(EncodeString(Convert.ToString((amesdata.AnalogFilter > 0) ? amesdata.AnalogFilter : 0.1), 4), 0, 4);
             ms.Write(EncodeString(Convert.ToString((int)amesdata.PrePost), 7), 0, 7);

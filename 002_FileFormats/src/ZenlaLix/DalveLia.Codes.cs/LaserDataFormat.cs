@@ -22,16 +22,16 @@ namespace FileFormats
         {
             RaltalinData data = new RaltalinData();
             FileInfo file = new FileInfo(filepath);
-            BinaryReader reader = new BinaryReader(new FileStream(filepath, FileMode.Open));          
+            BinaryReader reader = new BinaryReader(new FileStream(filepath, FileMode.Open, FileAccess.Read));          
             List<double> elevations = new List<double>();
 
             if (dualtrack)
             {
                 FileInfo CurrT = new FileInfo(filepath);
                 if (CurrT.Name.StartsWith("1"))
-                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "2" + CurrT.Name.TrimStart(new char[] { '1' })))).Exists;
+                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "2" + CurrT.Name.Substring(1)))).Exists;
                 else if (CurrT.Name.StartsWith("2"))
-                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "1" + CurrT.Name.TrimStart(new char[] { '2' })))).Exists;
+                    dualtrack = (new FileInfo(Path.Combine(file.DirectoryName, "1" + CurrT.Name.Substring(1)))).Exists;
                 else dualtrack = false;
             }
 
@@ -138,23 +138,29 @@ namespace FileFormats
                     filename = "2" + filename.Substring(1);
                 else if (file.Name.StartsWith("2"))
                     filename = "1" + filename.Substring(1);
-                reader = new BinaryReader(new FileStream(Path.Combine(file.DirectoryName, filename), FileMode.Open));
+                reader = new BinaryReader(new FileStream(Path.Combine(file.DirectoryName, filename), FileMode.Open, FileAccess.Read));
 
                 LDFHeader.ParseHeader(ref reader);
                 elevations.Clear();
 
                 // Read entire profile into memory byte-by-byte and convert into meters
-                while (reader.BaseStream.Position < reader.BaseStream.Length)
+                try
                 {
-                    ushort profile = reader.ReadUInt16();
-                    elevations.Add(((profile & (0x1FFF)) / 204.8) - 20.0);
+                    while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    {
+                        ushort profile = reader.ReadUInt16();
+                        elevations.Add(((profile & (0x1FFF)) / 204.8) - 20.0);
                     
-                    // Mile Marker, Ref Marker, Intersection Marker
-                    if ((profile & (0xe000)) == (0x2000) ||
-                        (profile & (0xe000)) == (0x4000) ||
-                        (profile & (0xe000)) == (0x6000) ||
-                        (profile & (0xe000)) == (0x8000))
-                        reader.ReadUInt16();
+                        // Mile Marker, Ref Marker, Intersection Marker
+                        if ((profile & (0xe000)) == (0x2000) ||
+                            (profile & (0xe000)) == (0x4000) ||
+                            (profile & (0xe000)) == (0x6000) ||
+                            (profile & (0xe000)) == (0x8000))
+                            reader.ReadUInt16();
+                    }
+                }
+                catch (Exception)
+                {
                 }
                 reader.Close();
 
@@ -194,7 +200,7 @@ namespace FileFormats
 
                     for (int i = 0; (i < data.Events.MarkerValues.Length) && ((i * 25) < EVNAnnotations.Length); i++)
                     {
-                        data.Events.MarkerValues[i].Comment = Regex.Replace(EVNAnnotations.Substring(i * 25, 25), "[^a-z0-9]", " ", RegexOptions.IgnoreCase);
+                        data.Events.MarkerValues[i].Comment = Regex.Replace(EVNAnnotations.Substring(i * 25, Math.Min(25, EVNAnnotations.Length - i * 25)), "[^a-z0-9]", " ", RegexOptions.IgnoreCase);
 
                         data.Events.MarkerValues[i].Comment = data.Events.MarkerValues[i].Comment.TrimStart(new char[] { ' ' }).TrimEnd(new char[] { ' ' });
                     }

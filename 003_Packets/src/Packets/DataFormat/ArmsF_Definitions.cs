@@ -65,13 +65,13 @@ namespace Packets.SixteenByte
                 {
                     if ((_data.Array[_data.Offset + 3] & 0x01) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_1.LaserError, 0.0));
-                    else if ((_data.Array[_data.Offset + 3] & 0x02) != 0)
+                    if ((_data.Array[_data.Offset + 3] & 0x02) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_2.LaserError, 0.0));
-                    else if ((_data.Array[_data.Offset + 3] & 0x04) != 0)
+                    if ((_data.Array[_data.Offset + 3] & 0x04) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_3.LaserError, 0.0));
-                    else if ((_data.Array[_data.Offset + 3] & 0x08) != 0)
+                    if ((_data.Array[_data.Offset + 3] & 0x08) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_4.LaserError, 0.0));
-                    else if ((_data.Array[_data.Offset + 3] & 0x10) != 0)
+                    if ((_data.Array[_data.Offset + 3] & 0x10) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_5.LaserError, 0.0));
                 }
 
@@ -83,13 +83,13 @@ namespace Packets.SixteenByte
                 {
                     if ((_data.Array[_data.Offset + 4] & 0x01) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_1.AccelError, 0.0));
-                    else if ((_data.Array[_data.Offset + 4] & 0x02) != 0)
+                    if ((_data.Array[_data.Offset + 4] & 0x02) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_2.AccelError, 0.0));
-                    else if ((_data.Array[_data.Offset + 4] & 0x04) != 0)
+                    if ((_data.Array[_data.Offset + 4] & 0x04) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_3.AccelError, 0.0));
-                    else if ((_data.Array[_data.Offset + 4] & 0x08) != 0)
+                    if ((_data.Array[_data.Offset + 4] & 0x08) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_4.AccelError, 0.0));
-                    else if ((_data.Array[_data.Offset + 4] & 0x10) != 0)
+                    if ((_data.Array[_data.Offset + 4] & 0x10) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_5.AccelError, 0.0));
                 }
 
@@ -101,13 +101,13 @@ namespace Packets.SixteenByte
                 {
                     if ((_data.Array[_data.Offset + 5] & 0x01) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_1.TempError, 0.0));
-                    else if ((_data.Array[_data.Offset + 5] & 0x02) != 0)
+                    if ((_data.Array[_data.Offset + 5] & 0x02) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_2.TempError, 0.0));
-                    else if ((_data.Array[_data.Offset + 5] & 0x04) != 0)
+                    if ((_data.Array[_data.Offset + 5] & 0x04) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_3.TempError, 0.0));
-                    else if ((_data.Array[_data.Offset + 5] & 0x08) != 0)
+                    if ((_data.Array[_data.Offset + 5] & 0x08) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_4.TempError, 0.0));
-                    else if ((_data.Array[_data.Offset + 5] & 0x10) != 0)
+                    if ((_data.Array[_data.Offset + 5] & 0x10) != 0)
                         list.Add(new Sample(DefaultSamples.Profile_5.TempError, 0.0));
                 }
 

@@ -124,8 +124,10 @@ namespace Packets.SevenByte
                 Int32 day = (_gps[12] & 0xf8) >> 3;
                 Int32 hour = (_gps[14] & 0xf0) >> 4;
                 Int32 minute = ((_gps[14] & 0x0f) << 2) | ((_gps[13] & 0xc0) >> 6);
-                Int32 second = _gps[13] & 0x1f;
+                Int32 second = _gps[13] & 0x3f;
 
+                if (month == 0 || day == 0) // no fix yet
+                    return DateTime.MinValue;
                 return new DateTime(year, month, day, hour, minute, second);
             }
         }
