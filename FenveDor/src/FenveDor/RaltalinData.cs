@@ -524,7 +524,7 @@ namespace FenveDor
 						min = pf.SampleRate;
 				}
 				if (min == double.MaxValue)
-					return 0.25;
+					return FenveDor.SampleRate.Standard;
 				else
 					return min;
 			}

@@ -183,12 +183,12 @@ namespace FenveDor
 			Marker m;
 			switch (eventtype)
 			{
-				case 0xE1:	//Begin Event
+				case (byte)DefaultSamples.Events.Identifiers.Marker:
 					m = new Marker(location);
 					this.AddMarker(m);
 					break;
 
-				case 0xE2:	//Ignore Event
+				case (byte)DefaultSamples.Events.Identifiers.Ignore:
 					if (this._toAdd.StartingPoint >= 0)
 					{
 						this._toAdd.StopingPoint = location;

@@ -131,7 +131,7 @@ namespace FileFormats
             ad.BeginningReference = Convert.ToDouble(ReadValue(ref br, 10));
             ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
             ad.PrePost = 16.25; // Just default since it is not available
-            ad.SampleRate = 0.25;
+            ad.SampleRate = SampleRate.Standard;
             ad.AnalogFilter = 0.3;
             ad.AnitAliasingFilter = 24;
         }
@@ -168,7 +168,7 @@ namespace FileFormats
             ad.BeginningReference = Convert.ToDouble(ReadValue(ref br, 10));
             ad.CollectionDir = (br.ReadByte() == 78) ? CollectionDirection.Negative : CollectionDirection.Positive;
             ad.PrePost = 16.25; // Just default since it is not available
-            ad.SampleRate = 0.25;
+            ad.SampleRate = SampleRate.Standard;
             if (ad.Speeds.Average < 20) // assumes in MPH
             {
                 ad.AnalogFilter = 0.3;
@@ -213,7 +213,7 @@ namespace FileFormats
             }
             catch
             {
-                ad.SampleRate = 0.25;
+                ad.SampleRate = SampleRate.Standard;
             }
 
             try
@@ -312,7 +312,7 @@ namespace FileFormats
             }
             catch
             {
-                ad.SampleRate = 0.25;
+                ad.SampleRate = SampleRate.Standard;
             }
 
             try

@@ -135,16 +135,16 @@ namespace FileFormats
 
 					switch (sample.Identifier)
 					{
-						case 1:		// speed
+						case DefaultSamples.Velocity:
 							amesdata.Speeds.AddSpeed(amesdata.Distance, sample.Value);
 							break;
-						case 10:	// start of collection
+						case (byte)DefaultSamples.System.Identifiers.StartRun:
 							state = State.COLLECTION;
 							break;
-						case 15:	// end of collection
+						case (byte)DefaultSamples.System.Identifiers.EndOfRun:
 							state = State.POST_RUN;
 							break;
-						case 17:	// accelerometer 1
+						case DefaultSamples.ODS1:
 							switch (state) 
 							{
 								case State.PRE_RUN:
@@ -158,7 +158,7 @@ namespace FileFormats
 									break;
 							}
 							break;
-						case 33:	// accelerometer 2
+						case DefaultSamples.ODS2:
 							switch (state) 
 							{
 								case State.PRE_RUN:
@@ -172,7 +172,7 @@ namespace FileFormats
 									break;
 							}
 							break;
-						case 49:	// profile 1
+						case DefaultSamples.ODS3:
 							switch (state) 
 							{
 								case State.PRE_RUN:
@@ -186,7 +186,7 @@ namespace FileFormats
 									break;
 							}
 							break;
-						case 65:	// profile 2
+						case DefaultSamples.ODS4:
 							switch (state) 
 							{
 								case State.PRE_RUN:
@@ -200,7 +200,7 @@ namespace FileFormats
 									break;
 							}
 							break;
-						case 81:	// profile 3
+						case DefaultSamples.ODS5:
 							switch (state) 
 							{
 								case State.PRE_RUN:
@@ -214,16 +214,16 @@ namespace FileFormats
 									break;
 							}
 							break;
-						case 209:
+						case DefaultSamples.Gps1:
 							gpspacket.GPS1 = sample.Data;
 							break;
-						case 210:
+						case DefaultSamples.Gps2:
 							gpspacket.GPS2 = sample.Data;
 							break;
-						case 211:
+						case DefaultSamples.Gps3:
 							gpspacket.GPS3 = sample.Data;
 							break;
-						case 212:
+						case DefaultSamples.Gps4:
 							gpspacket.GPS4 = sample.Data;
 							break;
 						default:

@@ -32,8 +32,8 @@ namespace FileFormats.PavementProfile
 			_mdes.Add(new MetadataEntry(MetadataTags.LongitudinalSensorSpacing, 4));
 			_mdes.Add(new MetadataEntry(MetadataTags.LongitudinalDataStorageFormat, 2));		// RaltalinPROVAL only handels INT16
 			_mdes.Add(new MetadataEntry(MetadataTags.LongitudinalDistanceBetweenTransverseProfiles, (float)raltalinData.Profiles[0].SampleRate));
-			_mdes.Add(new MetadataEntry(MetadataTags.UnitsForLongitudinalDistances, 2));		// InchesL
-			_mdes.Add(new MetadataEntry(MetadataTags.UnitsForElevationData, (int)'I'));
+			_mdes.Add(new MetadataEntry(MetadataTags.UnitsForLongitudinalDistances, (int)Units.Feet));
+			_mdes.Add(new MetadataEntry(MetadataTags.UnitsForElevationData, (int)Units.Mils));
 			_mdes.Add(new MetadataEntry(MetadataTags.ProfilerTradeNameAndModelNumber, raltalinData.ModelNumber));
 			_mdes.Add(new MetadataEntry(MetadataTags.DateDataWasCollected, raltalinData.CollectedDateTime.ToShortDateString()));
 			_mdes.Add(new MetadataEntry(MetadataTags.TimeDataWasCollected, raltalinData.CollectedDateTime.ToShortTimeString()));
