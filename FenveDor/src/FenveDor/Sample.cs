@@ -180,12 +180,10 @@ namespace FenveDor
 
 		public void AddEvent(double location, byte eventtype)
 		{
-			Marker m;
 			switch (eventtype)
 			{
 				case (byte)DefaultSamples.Events.Identifiers.Marker:
-					m = new Marker(location);
-					this.AddMarker(m);
+					this.AddMarker(new Marker(location));
 					break;
 
 				case (byte)DefaultSamples.Events.Identifiers.Ignore:
@@ -782,7 +780,7 @@ namespace FenveDor
 		}
 		
 		public double Value
-		{ get{ return (double)((double)BitConverter.ToInt32(_data, 0)/(double)_description.Resolution); } }
+		{ get{ return (double)BitConverter.ToInt32(_data, 0) / _description.Resolution; } }
 	}
 
 	[ClassInterface(ClassInterfaceType.AutoDual)]
@@ -797,7 +795,7 @@ namespace FenveDor
 		{ get { return String.Format("{0:0000}",Int); } }
 
 		public string SufString
-		{ get { return ((char)Sufix).ToString(); } }
+		{ get { return Sufix.ToString(); } }
 
 		public string DirString
 		{ get { return ((Forward)?"+":"-"); } }

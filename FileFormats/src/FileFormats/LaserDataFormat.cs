@@ -241,7 +241,7 @@ namespace FileFormats
 
                 double[] profiledata = amesdata.Profiles[i].InterpolatePreRun(samplestep);
                 foreach (double temp in profiledata) // Write pre-run/pre-test
-                    writer.Write(LaserDataFormat.BuildSample((double)temp, EventDefinition.NONE));
+                    writer.Write(LaserDataFormat.BuildSample(temp, EventDefinition.NONE));
 
                 profiledata = amesdata.Profiles[i].InterpolateCollection(samplestep);
                 EventDefinition[] events = amesdata.Events.ToArray(amesdata.Profiles[i].CollectionFeet, samplestep);
@@ -260,7 +260,7 @@ namespace FileFormats
 
                 profiledata = amesdata.Profiles[i].InterpolatePostRun(samplestep);
                 foreach (double temp in profiledata) // Write post-run/post-test
-                    writer.Write(LaserDataFormat.BuildSample((double)temp, EventDefinition.NONE));
+                    writer.Write(LaserDataFormat.BuildSample(temp, EventDefinition.NONE));
 
                 writer.Close();
             }

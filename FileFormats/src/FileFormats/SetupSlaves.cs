@@ -54,7 +54,7 @@ namespace FileFormats
         {
             get
             {
-                return (Int32)(
+                return (
                 (ODS_1 ? 0x0001 : 0) |
                 (ODS_2 ? 0x0002 : 0) |
                 (SwitchPod ? 0x0004 : 0) |

@@ -153,7 +153,6 @@ namespace FileFormats
 							// delete media
 							foreach (String sFile in sFiles)
 							{
-								new FileInfo(sFile).Refresh();
 		                    	try{ new FileInfo(sFile).Delete(); }
 								catch(Exception) { }
 		                    }

@@ -49,7 +49,7 @@ namespace FileFormats.PavementProfile
 			MDE = (mde != null) ? new ASCIIEncoding().GetBytes(mde) : new byte[0];
 		}
 		public MetadataEntry(int tag, DataTypes type, int arraysize, int count, string name, byte[] mde) {
-			Tag = (Int32)tag;
+			Tag = tag;
 			Data_Type = type;
 			Array_Size = arraysize;
 			Count = count;

@@ -40,7 +40,7 @@ namespace FileFormats.PavementProfile
 
             _locations = new double[devices[0].CollectionData.Length];
             for (int i = 0; i < _locations.Length; i++)
-                _locations[i] = ((double)devices[0].SampleRate) * i;
+                _locations[i] = devices[0].SampleRate * i;
 
             //Create Cubic Splines for each wheelpath
             _splines = new Analysis.CubicSpline[devices.Length];
@@ -55,10 +55,7 @@ namespace FileFormats.PavementProfile
                 MemoryStream dataset = new MemoryStream();
                 for (int i = 0; i < _splines.Length; i++)
                     foreach (double temp in _locations)
-                    {
-                        double val = (double)temp;
-                        dataset.Write(BitConverter.GetBytes((float)((double)_splines[i].interpolate(val) * 1000)), 0, 4);
-                    }
+                        dataset.Write(BitConverter.GetBytes((float)(_splines[i].interpolate(temp) * 1000)), 0, 4);
                 byte[] buffer = new byte[dataset.Length];
                 dataset.Position = 0;
                 dataset.Read(buffer, 0, buffer.Length);

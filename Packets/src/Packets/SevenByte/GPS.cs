@@ -101,7 +101,7 @@ namespace Packets.SevenByte
         {
             get 
             {
-                Double lat = (double)((_gps[2] << 8) & 0xff00) + _gps[1] + (double)((_gps[0] << 16 & 0xf0000) + (_gps[4] << 8 & 0xff00) + _gps[3] ) / 1000000.0;
+                Double lat = ((_gps[2] << 8) & 0xff00) + _gps[1] + ((_gps[0] << 16 & 0xf0000) + (_gps[4] << 8 & 0xff00) + _gps[3] ) / 1000000.0;
                 return (_gps[0] & 0x10) != 0 ? -lat : lat;
             }
         }
@@ -110,7 +110,7 @@ namespace Packets.SevenByte
         {
             get 
             {
-                Double lon = (double)((_gps[7] << 8) & 0xff00) + _gps[6] + (double)((_gps[5] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8] ) / 1000000.0;
+                Double lon = ((_gps[7] << 8) & 0xff00) + _gps[6] + ((_gps[5] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8] ) / 1000000.0;
                 return (_gps[5] & 0x10) != 0 ? lon : -lon;
             }
         }

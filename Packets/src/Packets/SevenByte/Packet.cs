@@ -99,7 +99,7 @@ namespace Packets.SevenByte
         {
             get
             {
-                return ((ushort)(_packet[1] | ((_packet[2] & 0x1F) << 8)) / (1024 / 5.0)) - 20;
+                return ((_packet[1] | ((_packet[2] & 0x1F) << 8)) / (1024 / 5.0)) - 20;
             }
         }
 
@@ -110,7 +110,7 @@ namespace Packets.SevenByte
         {
             get
             {
-                return ((ushort)(_packet[4] | ((_packet[5] & 0x1F) << 8)) / (1024 / 5.0)) - 20;
+                return ((_packet[4] | ((_packet[5] & 0x1F) << 8)) / (1024 / 5.0)) - 20;
             }
         }
 
@@ -143,7 +143,7 @@ namespace Packets.SevenByte
         {
             get
             {
-                return (ushort)(_packet[4] | (_packet[5] << 8)) / 10.0;
+                return (_packet[4] | (_packet[5] << 8)) / 10.0;
             }
         }
 

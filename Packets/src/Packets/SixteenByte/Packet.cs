@@ -93,7 +93,7 @@ namespace Packets.SixteenByte
         {
             get 
             { 
-                return (Int32)((_data[0] & 0xf0) >> 4); 
+                return (_data[0] & 0xf0) >> 4; 
             }
         }
 
@@ -241,7 +241,7 @@ namespace Packets.SixteenByte
         {
             get 
             {
-                return (double)(_data.Array[_data.Offset] | _data.Array[_data.Offset + 1] << 8) / 1638.4 - 20.0; 
+                return (_data.Array[_data.Offset] | _data.Array[_data.Offset + 1] << 8) / 1638.4 - 20.0; 
             }
         }
 
@@ -254,7 +254,7 @@ namespace Packets.SixteenByte
 
         public double Laser2Profile
         {
-            get { return (double)(_data.Array[_data.Offset + 2] | _data.Array[_data.Offset + 3] << 8) / 1638.4 - 20.0; }
+            get { return (_data.Array[_data.Offset + 2] | _data.Array[_data.Offset + 3] << 8) / 1638.4 - 20.0; }
         }
 
         public Boolean Laser3IsValid
@@ -300,13 +300,13 @@ namespace Packets.SixteenByte
                     list.Add(new Sample(DefaultSamples.Profile_2.Profile, Laser2Profile));
 
                 if (Laser3IsValid)
-                    list.Add(new Sample(DefaultSamples.Profile_3.Profile, (double)Laser3Profile));
+                    list.Add(new Sample(DefaultSamples.Profile_3.Profile, Laser3Profile));
 
                 if (Laser4IsValid)
-                    list.Add(new Sample(DefaultSamples.Profile_4.Profile, (double)Laser4Profile));
+                    list.Add(new Sample(DefaultSamples.Profile_4.Profile, Laser4Profile));
 
                 if (Laser5IsValid)
-                    list.Add(new Sample(DefaultSamples.Profile_5.Profile, (double)Laser5Profile));
+                    list.Add(new Sample(DefaultSamples.Profile_5.Profile, Laser5Profile));
 
                 return list;
             }
@@ -440,7 +440,7 @@ namespace Packets.SixteenByte
         {
             get
             {
-                Double lat = (double)((_gps[2] << 8) & 0xff00) + _gps[1] + (double)((_gps[0] << 16 & 0xf0000) + (_gps[4] << 8 & 0xff00) + _gps[3]) / 1000000.0;
+                Double lat = ((_gps[2] << 8) & 0xff00) + _gps[1] + ((_gps[0] << 16 & 0xf0000) + (_gps[4] << 8 & 0xff00) + _gps[3]) / 1000000.0;
                 return (_gps[0] & 0x10) != 0 ? -lat : lat;
             }
         }
@@ -449,7 +449,7 @@ namespace Packets.SixteenByte
         {
             get
             {
-                Double lon = (double)((_gps[7] << 8) & 0xff00) + _gps[6] + (double)((_gps[5] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8]) / 1000000.0;
+                Double lon = ((_gps[7] << 8) & 0xff00) + _gps[6] + ((_gps[5] << 16 & 0xf0000) + (_gps[9] << 8 & 0xff00) + _gps[8]) / 1000000.0;
                 return (_gps[5] & 0x10) != 0 ? lon : -lon;
             }
         }

@@ -47,7 +47,7 @@ namespace Packets.SixteenByte
 
         public double BatteryVoltage
         {
-            get { return 15.0 * (double)_data.Array[_data.Offset + 2] / 255.0; }
+            get { return 15.0 * _data.Array[_data.Offset + 2] / 255.0; }
         }
 
         public List<Sample> Samples
@@ -116,7 +116,7 @@ namespace Packets.SixteenByte
                 #region DMI Error Check
 
                 if (_data.Array[_data.Offset + 6] != 0)
-                    list.Add(new Sample(DefaultSamples.System.DMIError, (double)_data.Array[_data.Offset + 6]));
+                    list.Add(new Sample(DefaultSamples.System.DMIError, _data.Array[_data.Offset + 6]));
 
                 #endregion
 

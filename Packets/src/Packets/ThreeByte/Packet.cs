@@ -35,10 +35,8 @@ namespace Packets.ThreeByte
         {
             get
             {
-                byte nSum = 0;
-
                 // calculate the sum from the data
-                nSum = (byte)((_rawData[1] & 0x0f) + ((_rawData[1] & 0xf0) >> 4) + (_rawData[2] & 0x0f) + ((_rawData[2] & 0xf0) >> 4) + (_rawData[0] & 0x0f));
+                byte nSum = (byte)((_rawData[1] & 0x0f) + ((_rawData[1] & 0xf0) >> 4) + (_rawData[2] & 0x0f) + ((_rawData[2] & 0xf0) >> 4) + (_rawData[0] & 0x0f));
 
                 byte rcvSum = (byte)(_rawData[0] >> 4);
 
