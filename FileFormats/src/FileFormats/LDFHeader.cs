@@ -279,27 +279,27 @@ namespace FileFormats
             }
         }
 
-        static private void ReadHeader50(ref FenveDor.RaltalinData ad, ref BinaryReader ms)
+        static private void ReadHeader50(ref FenveDor.RaltalinData ad, ref BinaryReader br)
         {
-            ad.SerialNumber = ReadValue(ref ms, 21);
-            ad.ModelNumber = ReadValue(ref ms, 10);
-            ad.Company = ReadValue(ref ms, 25);
-            ad.Operator = ReadValue(ref ms, 25);
-            ad.CertificationNumber = ReadValue(ref ms, 20);
-            ad.CertificationDate = ReadValue(ref ms, 8);
-            ad.District = ReadValue(ref ms, 25);
-            ad.Job = ReadValue(ref ms, 7);
-            ad.County = ReadValue(ref ms, 3);
-            ad.Division = ReadValue(ref ms, 2);
-            ad.Resident = ReadValue(ref ms, 2);
-            ad.Pavement = ReadValue(ref ms, 21);
-            ad.Lane = ReadValue(ref ms, 10);
-            ad.Route = ReadValue(ref ms, 21);
-            ad.Pass = ReadValue(ref ms, 21);
-            ad.Comments = ReadValue(ref ms, 116);
+            ad.SerialNumber = ReadValue(ref br, 21);
+            ad.ModelNumber = ReadValue(ref br, 10);
+            ad.Company = ReadValue(ref br, 25);
+            ad.Operator = ReadValue(ref br, 25);
+            ad.CertificationNumber = ReadValue(ref br, 20);
+            ad.CertificationDate = ReadValue(ref br, 8);
+            ad.District = ReadValue(ref br, 25);
+            ad.Job = ReadValue(ref br, 7);
+            ad.County = ReadValue(ref br, 3);
+            ad.Division = ReadValue(ref br, 2);
+            ad.Resident = ReadValue(ref br, 2);
+            ad.Pavement = ReadValue(ref br, 21);
+            ad.Lane = ReadValue(ref br, 10);
+            ad.Route = ReadValue(ref br, 21);
+            ad.Pass = ReadValue(ref br, 21);
+            ad.Comments = ReadValue(ref br, 116);
             try
             {
-                ad.Speeds.AddSpeed(0, Convert.ToDouble(ReadValue(ref ms, 3)) * Conversions.KPH_TO_MPH); // KPH
+                ad.Speeds.AddSpeed(0, Convert.ToDouble(ReadValue(ref br, 3)) * Conversions.KPH_TO_MPH); // KPH
             }
             catch
             {
@@ -308,7 +308,7 @@ namespace FileFormats
 
             try
             {
-                ad.SampleRate = 1 / Convert.ToDouble(ReadValue(ref ms, 3));
+                ad.SampleRate = 1 / Convert.ToDouble(ReadValue(ref br, 3));
             }
             catch
             {
@@ -317,7 +317,7 @@ namespace FileFormats
 
             try
             {
-                ad.AnalogFilter = Convert.ToDouble(ReadValue(ref ms, 4)); // hertz
+                ad.AnalogFilter = Convert.ToDouble(ReadValue(ref br, 4)); // hertz
             }
             catch
             {
@@ -325,7 +325,7 @@ namespace FileFormats
             }
             try
             {
-                string temp = ReadValue(ref ms, 7); // pre-post
+                string temp = ReadValue(ref br, 7); // pre-post
                 temp = temp.Replace('?', '.');
                 ad.PrePost = Convert.ToDouble(temp);
                 if (ad.PrePost > 1000)
@@ -338,11 +338,11 @@ namespace FileFormats
                 ad.PrePost = 300;
             }
 
-            ReadValue(ref ms, 21);
+            ReadValue(ref br, 21);
 
             try
             {
-                ad.HorizontalCalFactor = Convert.ToDouble(ReadValue(ref ms, 21));
+                ad.HorizontalCalFactor = Convert.ToDouble(ReadValue(ref br, 21));
             }
             catch
             {
@@ -350,12 +350,12 @@ namespace FileFormats
             }
             try
             {
-                int hour = ms.ReadByte();
-                int min = ms.ReadByte();
-                int sec = ms.ReadByte();
-                int month = ms.ReadByte();
-                int day = ms.ReadByte();
-                int year = Int32.Parse(ReadValue(ref ms, 4));
+                int hour = br.ReadByte();
+                int min = br.ReadByte();
+                int sec = br.ReadByte();
+                int month = br.ReadByte();
+                int day = br.ReadByte();
+                int year = Int32.Parse(ReadValue(ref br, 4));
                 ad.CollectedDateTime = new DateTime(year, month, day, hour, min, sec);
             }
             catch
@@ -365,7 +365,7 @@ namespace FileFormats
 
             try
             {
-                string temp = ReadValue(ref ms, 10);
+                string temp = ReadValue(ref br, 10);
                 ad.BeginningReference = Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(temp, "[^0-9-]", ""));
             }
             catch
@@ -373,7 +373,7 @@ namespace FileFormats
                 ad.BeginningReference = 0;
             }
 
-            ad.CollectionDir = (ms.ReadByte() == 45) ? CollectionDirection.Negative : CollectionDirection.Positive; // '-' (45) marks the negative direction.
+            ad.CollectionDir = (br.ReadByte() == 45) ? CollectionDirection.Negative : CollectionDirection.Positive; // '-' (45) marks the negative direction.
         }
         /// <summary>
         /// Generates the packet to save internally in the LDF file.
